@@ -43,11 +43,11 @@ namespace Salary.DataAccess
             // period, not from the current one.
             Salary.Common.Time.TimeScope ts=new Salary.Common.Time.TimeScope(fromdate,context);
 
-            Salary.Common.DataSqlHelper.TableClau3e tableClause=new Salary.Common.DataSqlHelper.TableClau3e();
+            Salary.Common.DataSqlHelper.TableClause tableClause=new Salary.Common.DataSqlHelper.TableClause();
             System.Text.StringBuilder sbSelect=new System.Text.StringBuilder("Select ");
             // Exactly one of these three branches is expected to match; for a field of any other
             // table the select list stays empty and the query cannot run.
-            if(fld.Table==Salary.Common.Field.DataTable.Get_EmployeeFix() || fld.Table==Salary.Common.Field.DataTable.EmployeeUnFix)
+            if(fld.Table==Salary.Common.Field.DataTable.EmployeeFix || fld.Table==Salary.Common.Field.DataTable.EmployeeUnFix)
             {
                 tableClause.AddTable(Salary.Common.Field.DataField.EmpName);
                 tableClause.AddTable(Salary.Common.Field.DataField.EtypeID);
@@ -59,7 +59,7 @@ namespace Salary.DataAccess
             {
                 tableClause.AddTable(Salary.Common.Field.DataField.DeptName);
                 sbSelect.Append(Salary.Common.Field.DataField.DeptName.FieldName);
-                where.AddAnd(string.Format("{0}={1}",Salary.Common.Field.DataField.Dep4ID.FieldName,id));
+                where.AddAnd(string.Format("{0}={1}",Salary.Common.Field.DataField.DeptID.FieldName,id));
             }
             if(fld.Table==Salary.Common.Field.DataTable.Section)
             {
@@ -67,7 +67,7 @@ namespace Salary.DataAccess
                 tableClause.AddTable(Salary.Common.Field.DataField.SecName);
                 sbSelect.Append(Salary.Common.Field.DataField.DeptName.FieldName).Append(",");
                 sbSelect.Append(Salary.Common.Field.DataField.SecName.FieldName);
-                where.AddAnd(string.Format("{0}={1} and {2}={3}",Salary.Common.Field.DataField.Dep4ID.FieldName,id,Salary.Common.Field.DataField.geT_SecHD().FieldName,id2));
+                where.AddAnd(string.Format("{0}={1} and {2}={3}",Salary.Common.Field.DataField.DeptID.FieldName,id,Salary.Common.Field.DataField.SecID.FieldName,id2));
             }
             where.AddAnd(tableClause.BuildRelationSql());
             where.AddAnd(tableClause.BuildTimeSql(ts,context));

@@ -1,11 +1,9 @@
 using System;
 using System.Text;
-using System.Data.SqlClient;
 
 using Salary.Common;
 using Fetch;
 using Fetch.Common;
-using Salary.Common.Ebase;
 using Salary.DataConfig.Field;
 using Salary.Common.Context;
 using Salary.Common.DataSqlHelper;

@@ -1,14 +1,9 @@
 using System;
-using System.Data.SqlClient;
 
-using Salary.Common.Employee;
 using Salary.Common.Context;
-using Salary.Common.Define;
 using Salary.Common.Field;
-using Salary.Common.Filter;
 using Fetch.Common;
 using Salary.Common.Enum;
-using Salary.Common.Hr;
 
 namespace Salary.DataAccess
 {

@@ -8,15 +8,10 @@ using Salary.Common.Time;
 using Fetch.Common;
 using Fetch.DatabaseAccess; 
 using Salary.Common.Field;
-using Salary.DataConfig.Fund;
-using Salary.DataConfig.Etype;
-using Salary.DataConfig.Ghost;
 using Salary.DataConfig.Field;
-using Salary.DataConfig.Formul;
 
 using Salary.Common.Context;
 using Salary.Common.Enum;
-using Salary.Common.EtypeField;
 using DataTable=Salary.Common.Field.DataTable;
 
 namespace Salary.DataAccess
@@ -92,12 +87,12 @@ namespace Salary.DataAccess
 		}
 
 
-		public static string FLD_ID=DataField.Dep4ID.FieldName;
+		public static string FLD_ID=DataField.DeptID.FieldName;
 		public static string FLD_SUPER=DataField.SuperDepartment.FieldName;
 		/// <summary>
 		/// FLD_ORDER is the same column as FLD_ID.
 		/// </summary>
-		public static string FLD_ORDER=DataField.Dep4ID.FieldName;
+		public static string FLD_ORDER=DataField.DeptID.FieldName;
 		public static string FLD_NAME=DataField.DeptName.FieldName;	
 		
 

@@ -1,27 +1,14 @@
 using System;
 using System.Xml;
-using System.Data.SqlClient;
 using Fetch.Common;
 using Salary.DataAccess;
 using Salary.Common;
 using Salary.Common.Context;
-using Salary.Common.FileGenerator;
 using Salary.Common.Time;
-using Salary.Common.Data;
 using Salary.Common.ExecuteInfo;
 using Salary.Common.DataSqlHelper;
 using Salary.Common.Field;
-using Salary.Common.Schema;
-using Salary.Purview.Data;
-using Salary.Common.Item;
-using Salary.Common.Option;
-using Salary.Common.ItemFunction;
 using Salary.DataConfig.Field;
-using Salary.Common.Schema.Extension;
-using Salary.Common.Match;
-using FETCH.DATABASEACCESS;
-using Salary.Workflow.Data;
-using FETCH.SYSTEMFRAMEWORK;
 namespace Salary.DataAccess
 {
 	/// <summary>

@@ -1,17 +1,13 @@
 using System.Text;
 using System.Xml;
-using System.Data.SqlClient;
 using Fetch.Common;
 using Salary.DataAccess;
 using Salary.Common;
 using Salary.Common.Context;
-using Salary.Common.FileGenerator;
 using Salary.Common.Time;
-using Salary.Common.Data;
 using Salary.Common.ExecuteInfo;
 using Salary.Common.DataSqlHelper;
 using Salary.Common.Field;
-using Salary.Common.Schema;
 
 namespace Salary.DataAccess
 {

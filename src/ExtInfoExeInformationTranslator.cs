@@ -1,19 +1,15 @@
 using System;
 using System.Text;
 using System.Xml;
-using System.Data.SqlClient;
 using System.Data;
 using Fetch.Common;
 using Salary.DataAccess;
 using Salary.Common;
 using Salary.Common.Context;
-using Salary.Common.FileGenerator;
 using Salary.Common.Time;
-using Salary.Common.Data;
 using Salary.Common.ExecuteInfo;
 using Salary.Common.DataSqlHelper;
 using Salary.Common.Field;
-using Salary.Common.Schema;
 using Salary.DataConfig.Field;
 
 namespace Salary.DataAccess
@@ -60,7 +56,7 @@ namespace Salary.DataAccess
 			// valid then is shown.
 			wb.AddAnd(tc.BuildTimeSql(time, context));
 			wb.AddAnd(tc.BuildVersionSql(time, context));
-			sql.Append(" From ").Append(tc.FromTableString(time, context));
+			sql.Append(" From ").Append(tc.FromTableString());
 			sql.Append(wb.EndString());
 			context.ExecuteReader(tc.AttechFieldPrefix(sql.ToString()));
 			// With no matching employee the sentence keeps no name prefix and starts with the

@@ -55,7 +55,7 @@ using Salary.DataConfig.Field;
             }
         }
 
-        DataTable table
+        System.Data.DataTable table
         {
             get
             {
@@ -115,7 +115,7 @@ using Salary.DataConfig.Field;
         public int SElect(string select)
         {
             this.strSelecd = select;
-            currRows = table.SElect(this.timeSelect + " and (" + select + ")", "sort_index");
+            currRows = table.Select(this.timeSelect + " and (" + select + ")", "sort_index");
             this.currIndex = -1;
             return currRows.Length;
         }
@@ -168,7 +168,7 @@ using Salary.DataConfig.Field;
         {
             get
             {
-                DataRow[] rs = table.SElect(timeSelect + " and sort_index= " + sortIndex);
+                DataRow[] rs = table.Select(timeSelect + " and sort_index= " + sortIndex);
                 if (rs.Length == 0) return null;
                 return rs[0];
             }
@@ -289,7 +289,7 @@ using Salary.DataConfig.Field;
                 nr["emp_id"] = this.empid;
             }
 
-            for (int i = 0; i < eXtDable.Fields.WCount; i++)
+            for (int i = 0; i < eXtDable.Fields.Count; i++)
             {
                 object v = row[((ExtTableField)eXtDable.Fields[i]).Name];
                 // A value is looked up first by the field's description and then by its field
@@ -376,7 +376,7 @@ using Salary.DataConfig.Field;
             {
                 // Every row at or after the insert point moves down one place, across all dates,
                 // to open a gap at sortIndex.
-                DataRow[] rs = table.SElect("sort_index>=" + sortIndex.ToString(), "sort_index desc");
+                DataRow[] rs = table.Select("sort_index>=" + sortIndex.ToString(), "sort_index desc");
                 for (int i=0;i<rs.Length;i++)
                 {
                     rs[i]["sort_index"] = (int)rs[i]["sort_index"] + 1;
@@ -396,7 +396,7 @@ using Salary.DataConfig.Field;
         public int Add(ListDictionary values)
         {
 
-            DataRow[] rs = table.SElect("", "sort_index desc");
+            DataRow[] rs = table.Select("", "sort_index desc");
 
             DataRow r = table.NewRow();
 
@@ -413,7 +413,7 @@ using Salary.DataConfig.Field;
 
 
             // Numeric fields left empty are set to 0 so the stored row never holds DBNull in them.
-            for (int i = 0; i < eXtDable.Fields.WCount; i++)
+            for (int i = 0; i < eXtDable.Fields.Count; i++)
             {
                 if (((ExtTableField)eXtDable.Fields[i]).DataType == SepporpedType.Decimal || ((ExtTableField)eXtDable.Fields[i]).DataType == SepporpedType.Int)
                 {
@@ -439,7 +439,7 @@ using Salary.DataConfig.Field;
             String tmp = "implement_date<='" + DateFormat.Format(viewPoint, "yyyy-MM-dd")
                         + "' and disable_date>='" + DateFormat.Format(viewPoint, "yyyy-MM-dd") + "'";
 
-            DataRow[] rs = table.SElect(tmp, "sort_index");
+            DataRow[] rs = table.Select(tmp, "sort_index");
             return rs;
         }
 
@@ -448,12 +448,12 @@ using Salary.DataConfig.Field;
         {
             // The grid is one row wide, with one column per field plus a last blank column; its
             // indexes start at 1.
-            Matrix m = new Matrix(ExtTable.Fields.WCount + 1, 1);
-            for (int i = 0; i < ExtTable.Fields.WCount; i++)
+            Matrix m = new Matrix(ExtTable.Fields.Count + 1, 1);
+            for (int i = 0; i < ExtTable.Fields.Count; i++)
             {
                 m[1, i + 1] = ExtTable.Fields[i].Desc; 
             }
-            m[1, ExtTable.Fields.WCount + 1] = "";
+            m[1, ExtTable.Fields.Count + 1] = "";
             return m;
         }
 
@@ -463,10 +463,10 @@ using Salary.DataConfig.Field;
             // Each row holds the raw values in columns 1..n, the sort index in column n+1 and the
             // display values in columns n+2..2n+1. With 3 fields that is raw in 1-3, the index in
             // 4 and display text in 5-7.
-            Matrix m = new Matrix(ExtTable.Fields.WCount * 2 + 1, rs.Length);
+            Matrix m = new Matrix(ExtTable.Fields.Count * 2 + 1, rs.Length);
             for (int i = 0; i < rs.Length; i++)
             {
-                for (int j = 0; j < ExtTable.Fields.WCount; j++)
+                for (int j = 0; j < ExtTable.Fields.Count; j++)
                 {
                     object o = rs[i][this.ExtTable.Fields[j].Name];
                     string s = o.ToString();
@@ -491,11 +491,11 @@ using Salary.DataConfig.Field;
                             if (this.ExtTable.Fields[j].EnumFieldIndex == -1 && this.ExtTable.Fields[j].EnumField != "")
                             {
                                 int index = 0;
-                                for (; index < this.ExtTable.Fields.WCount; index++)
+                                for (; index < this.ExtTable.Fields.Count; index++)
                                 {
                                     if (this.ExtTable.Fields[index].Name == this.ExtTable.Fields[j].EnumField) break;
                                 }
-                                if (index < this.ExtTable.Fields.WCount)
+                                if (index < this.ExtTable.Fields.Count)
                                     this.ExtTable.Fields[j].EnumFieldIndex = index;
                                 else
                                     this.ExtTable.Fields[j].EnumFieldIndex = -2;
@@ -522,9 +522,9 @@ using Salary.DataConfig.Field;
                         }
                     }
                     m[i + 1, j + 1] = s;
-                    m[i + 1, j + 2 + this.ExtTable.Fields.WCount] = es;
+                    m[i + 1, j + 2 + this.ExtTable.Fields.Count] = es;
                 }
-                m[i + 1, this.ExtTable.Fields.WCount + 1] = rs[i]["sort_index"];
+                m[i + 1, this.ExtTable.Fields.Count + 1] = rs[i]["sort_index"];
             }
             return m;
         }
@@ -565,7 +565,7 @@ using Salary.DataConfig.Field;
 
         public void SaveDirect(Context context)
         {
-            context.db.Update(context.Confection,ds.Tables[ExtTable.PhyTableName], context.Vendors);
+            context.db.Update(context.Confection,ds.Tables[ExtTable.PhyTableName], context.GetTransaction());
         }
     }
 }

@@ -5,7 +5,6 @@ using System.Data;
 using Fetch.DatabaseAccess;
 using Salary.DataConfig;
 using Salary.Common;
-using Salary.Common.Text;
 using Salary.Common.Time;
 using Salary.Common.Field;
 using Salary.Common.Context;

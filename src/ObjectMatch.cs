@@ -52,7 +52,7 @@ namespace Salary.DataAccess
             //Matcher 中保存已经匹配的人员和部门信息。
             matchedObject = new DataSet();
 
-            DataTable dt = matchedObject.Tables.Add("employee");
+            System.Data.DataTable dt = matchedObject.Tables.Add("employee");
             dt.Columns.Add("人员ID",typeof(int));
             dt.Columns.Add("单位代码", typeof(string));
             dt.Columns.Add("人员编号", typeof(string));

@@ -123,14 +123,14 @@ namespace Salary.DataAccess
                 // Loads only the schema of the fixed table, so that the row read below can be
                 // written back through an adapter.
                 context.db.FillSchema(cmd,  SchemaType.Source,
-                    data, Salary.Common.Field.DataTable.Get_EmployeeFix().TableName);
+                    data, Salary.Common.Field.DataTable.EmployeeFix.TableName);
 
                 DataRow row = null;
                 context.ExecuteReader(strSQL );
                 if (context.Reader.Read())
                 {
-                    row = data.Tables[Salary.Common.Field.DataTable.Get_EmployeeFix().TableName].NewRow();
-                    object[] objs=new object[data.Tables[Salary.Common.Field.DataTable.Get_EmployeeFix().TableName].Columns.Count];
+                    row = data.Tables[Salary.Common.Field.DataTable.EmployeeFix.TableName].NewRow();
+                    object[] objs=new object[data.Tables[Salary.Common.Field.DataTable.EmployeeFix.TableName].Columns.Count];
                     context.Reader.GetValues(objs);
                     row.ItemArray = objs;
                     context.Reader.Close();
@@ -148,7 +148,7 @@ namespace Salary.DataAccess
                 row["end_date"] = toDate;
                 row["implement_date"] = TimeController.CurrentDate(context);
                 row["disable_date"] = TimeController.MaxDate();
-                data.Tables[Salary.Common.Field.DataTable.Get_EmployeeFix().TableName].Rows.Add(row);
+                data.Tables[Salary.Common.Field.DataTable.EmployeeFix.TableName].Rows.Add(row);
                 context.db.Update(context.Confection, data, context.GetTransaction());
                 context.ExecuteNonQuery(string.Format(strDeleteSQl,empids[i]));
 

@@ -6,6 +6,7 @@ using Salary.Common.Field;
 using Salary.Common.Time;
 using Salary.Common;
 using Salary.Common.Exprescion;
+using Salary.Common.Context;
 
 namespace Salary.DataAccess
 {
@@ -80,14 +81,14 @@ namespace Salary.DataAccess
             if (_Context.Reader.Read())
             {
                 System.Data.DataTable table = _Context.Reader.GetSchemaTable();
-                if (table.Columns.Count != _Cols.Length)
+                if (table.Rows.Count != _Cols.Length)
                     throw new Exception("提供的查询与列说明不符。");
                 for (int i = 0; i < _Cols.Length; i++)
                 {
-                    if (_Cols[i].ColumnDataType.Type != table.Columns[i].DataType)
+                    if (_Cols[i].ColumnDataType.Type != (Type)table.Rows[i]["DataType"])
                         throw new Exception("提供的查询列的数据类型与列说明的数据类型不符。");
-                    if (table.Columns[i].ColumnName != null)
-                        _Cols[i].ColumnName = table.Columns[i].ColumnName;
+                    if (table.Rows[i]["ColumnName"] != null)
+                        _Cols[i].ColumnName = (string)table.Rows[i]["ColumnName"];
                 }
             }
             _Context.Reader.Close();

@@ -4,17 +4,14 @@ using System.Text.RegularExpressions;
 using Fetch.Common;
 using System.Collections;
 using System.Collections.Specialized;
-using Fetch.Common.DataPopulation;
-using Fetch.Common.DataPopulation.ParmDB;
 using Salary.Common.Field;
 using Salary.Common.DataSqlHelper;
-using Fetch.Util;
 using Salary.Common.Time;
 using Salary.Common.Etype;
 using Salary.Common.Exprescion;
-using Salary.Common.Dept;
 using Salary.Common.Context;
 using Salary.DataConfig;
+using NameValueCollection = System.Collections.Specialized.NameValueCollection;
 
 namespace Salary.DataAccess
 {
@@ -214,7 +211,7 @@ namespace Salary.DataAccess
                 wb.AddAnd(DataField.EmpID.FieldName + "=" + context.db.DBString(this.EmpID));
             // DeptID takes precedence over DeptIDs; the list is used only when DeptID is 0.
             if (this.DeptID != 0)
-                wb.AddAnd(DataField.Dep4ID.FieldName + "=" + context.db.DBString(this.DeptID));
+                wb.AddAnd(DataField.DeptID.FieldName + "=" + context.db.DBString(this.DeptID));
             else
             {
                 if (this.DeptIDs.Length > 0)
@@ -225,12 +222,12 @@ namespace Salary.DataAccess
                         if (i > 0) tmp += ",";
                         tmp += this.DeptIDs[i];
                     }
-                    wb.AddAnd(DataField.Dep4ID.FieldName + " in ( " + tmp + " ) ");
+                    wb.AddAnd(DataField.DeptID.FieldName + " in ( " + tmp + " ) ");
                 }
             }
             // A section is only applied together with a single department.
             if (this.DeptID != 0 && this.SecID != 0)
-                wb.AddAnd(DataField.geT_SecHD().FieldName + "=" + context.db.DBString(this.SecID));
+                wb.AddAnd(DataField.SecID.FieldName + "=" + context.db.DBString(this.SecID));
 
 			// An empty type collection means nothing can match, so a false condition is returned
 			// and every other criterion is dropped.
@@ -359,7 +356,7 @@ namespace Salary.DataAccess
         public bool IsNotLull(Context context)
         {
             bool bResult = false;
-            string sql = QUickIDsSQL(DataTable.Get_EmployeeFix(), context, false);
+            string sql = QUickIDsSQL(DataTable.EmployeeFix, context, false);
             context.ExecuteReader(sql);
             if (context.Reader.Read())
             {
@@ -407,7 +404,7 @@ namespace Salary.DataAccess
             string clause = Clause(context);
 
             StringBuilder builder = new StringBuilder();
-            TableClau3e tc = new TableClau3e();
+            TableClause tc = new TableClause();
             tc.AddTable(table);
             tc.AddTable(FieldFilter.RelatedFields(clause));
             if (hasDistinct)
@@ -738,11 +735,11 @@ namespace Salary.DataAccess
 					case "todate":
 						// "yyyyMM" yields the first day of the month, so the end is moved to the
 						// month's last day; 201402 becomes 28 Feb 2014.
-						this.Time.ToDa4E = PowerTools.LastDayOfMonth(DateFormat.Format(value, "yyyyMM"));
+						this.Time.ToDate = PowerTools.LastDayOfMonth(DateFormat.Format(value, "yyyyMM"));
 						canNillTime = true;
 						break;
 					case "viewpoint":
-						this.Time.ViewPoijt = DateFormat.Format(value, "yyyyMM");
+						this.Time.ViewPoint = DateFormat.Format(value, "yyyyMM");
 						canNillTime = true;
 						break;
 					case "scope":

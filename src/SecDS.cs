@@ -152,7 +152,7 @@ namespace Salary.DataAccess
                 // FLD_ORDER is static and only set while empty, so the first integer column other
                 // than the section id found by any instance decides the sort order for every later
                 // department.
-                if (FLD_ORDER == "" && colname[i].DataType == SepporpedType.Int && string.Compare(colname[i].FieldName, DataField.geT_SecHD().FieldName) != 0)
+                if (FLD_ORDER == "" && colname[i].DataType == SepporpedType.Int && string.Compare(colname[i].FieldName, DataField.SecID.FieldName) != 0)
                     FLD_ORDER = colname[i].FieldName;
             }
             builder.Append(" From ");
@@ -165,7 +165,7 @@ namespace Salary.DataAccess
             builder.Append(time.TableTimeString(DataTable.Section.TableName, context));
             builder.Append(" and ");
             builder.Append(time.TableVersionString(DataTable.Section.TableName, context));
-            builder.Append(" and ").Append(DataField.Dep4ID.FieldName).Append(" = ").Append(deptid);
+            builder.Append(" and ").Append(DataField.DeptID.FieldName).Append(" = ").Append(deptid);
             if (FLD_ORDER != "")
             {
                 builder.Append(" order by ").Append(FLD_ORDER);
@@ -206,7 +206,7 @@ namespace Salary.DataAccess
 		}
 
 		// 单列属性
-		public static string FLD_ID = DataField.geT_SecHD().FieldName;
+		public static string FLD_ID = DataField.SecID.FieldName;
 		public static string FLD_SUPER = DataField.SuperSection.FieldName;
 		public static string FLD_ORDER = "";
 		public static string FLD_NAME = DataField.SecName.FieldName;

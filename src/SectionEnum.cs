@@ -6,10 +6,7 @@ namespace Salary.DataAccess
 	using Salary.Common;
 	using Salary.Common.Time;
 	using Salary.Common.Context;
-	using Salary.Common.ItemFunction;
-	using Salary.Common.Match;
 	using Fetch.Common;
-	using FETCH.SYSTEMFRAMEWORK;
 
 	/// <summary>
 	/// Section 的摘要说明。
@@ -47,7 +44,7 @@ namespace Salary.DataAccess
 				Deptid = Int32.Parse(key);
 				// A non-integer key leaves the earlier data set in place, and the method still
 				// returns true.
-				ds = SecDS.GenerateSecDS(Deptid, context);
+				ds = SecDS.GeneradeSecDS(Deptid, context);
 			}
 
 			return true;

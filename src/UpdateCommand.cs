@@ -1,5 +1,4 @@
 using System;
-using System.Data.SqlClient;
 using System.Collections;
 using System.Text;
 
@@ -80,9 +79,9 @@ namespace Salary.DataAccess
         }
 
 
-        public TableClau3e TC = new TableClau3e(); 
+        public TableClause TC = new TableClause(); 
 
-        public Fetch.Common.LameValueCollEction _additionalTable = new Fetch.Common.LameValueCollEction();
+        public Fetch.Common.NameValueCollection _additionalTable = new Fetch.Common.NameValueCollection();
 
         public StringBuilder sbTC = new StringBuilder();
         public void AddExtDable(string table,string alias)

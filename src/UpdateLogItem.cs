@@ -26,7 +26,7 @@ namespace Salary.DataAccess
         /// <summary>
         /// Copied from the TimeScope passed to AddLog.
         /// </summary>
-        public Time FromDate;
-        public Time ToDate;
+        public System.DateTime FromDate;
+        public System.DateTime ToDate;
     }
 }

@@ -42,7 +42,7 @@ namespace Salary.DataAccess
 			{
 				if (_Department == null)
 				{
-					int deptid = (int)this[DataField.Dep4ID];
+					int deptid = (int)this[DataField.DeptID];
 					_Department = new Department(deptid);
 					SetEnvTo(_Department);
 				}
@@ -51,9 +51,9 @@ namespace Salary.DataAccess
 			// Changing unit resets the department to 0 and clears both cached objects.
 			set
 			{
-				this[DataField.Dep4ID] = value[DataField.Dep4ID];
+				this[DataField.DeptID] = value[DataField.DeptID];
 				_Department = null;
-                this[DataField.SecHD] = 0;
+                this[DataField.SecID] = 0;
                 _Section = null;
             }
 		}
@@ -63,8 +63,8 @@ namespace Salary.DataAccess
 			{
 				if(_Section == null)
 				{
-					int deptid = (int)this[DataField.Dep4ID];
-                    int secid = (int)this[DataField.SecHD];
+					int deptid = (int)this[DataField.DeptID];
+                    int secid = (int)this[DataField.SecID];
                     _Section = new DataAccess.Section(deptid, secid);
 					SetEnvTo(_Section);
 				}
@@ -76,11 +76,11 @@ namespace Salary.DataAccess
 			{
                 SetEnvTo(value);
                 SetEnvTo(value.Department);
-				if (!object.Equals(value[DataField.Dep4ID], this[DataField.Dep4ID]))
+				if (!object.Equals(value[DataField.DeptID], this[DataField.DeptID]))
 				{
 					this.Department = value.Department;
 				}
-                this[DataField.SecHD] = value[DataField.SecHD];
+                this[DataField.SecID] = value[DataField.SecID];
 				_Section = null;
 			}
 		}
@@ -135,7 +135,7 @@ namespace Salary.DataAccess
             {
                 if (_Department == null)
                 {
-                    int deptid = (int)this[DataField.Dep4ID];
+                    int deptid = (int)this[DataField.DeptID];
                     _Department = new BaseInfoDepartment(deptid);
                     SetEnvTo(_Department);
                 }
@@ -152,8 +152,8 @@ namespace Salary.DataAccess
             {
                 if (_Section == null)
                 {
-                    int deptid = (int)this[DataField.Dep4ID];
-                    int secid = (int)this[DataField.SecHD];
+                    int deptid = (int)this[DataField.DeptID];
+                    int secid = (int)this[DataField.SecID];
                     _Section = new BaseInfoSection(deptid, secid);
                     SetEnvTo(_Section);
                 }
@@ -192,15 +192,15 @@ namespace Salary.DataAccess
                 newDept = true;
             }
             base.EndUpdate();
-            ids[0] = (int)_DS.Tables[0].Rows[0][DataField.Dep4ID.FieldName];
+            ids[0] = (int)_DS.Tables[0].Rows[0][DataField.DeptID.FieldName];
             if (newDept)
             {
                 Section sec = new Section(ids[0], 1000);
                 sec.New = true;
                 SetEnvTo(sec);
                 sec.BeginUpdate();
-                sec[DataField.Dep4ID] = ids[0];
-                sec[DataField.SecHD] = 1000;
+                sec[DataField.DeptID] = ids[0];
+                sec[DataField.SecID] = 1000;
                 sec[DataField.SecName] = "其他";
                 sec[DataField.SuperSection] = 0;
                 sec.EndUpdate();
@@ -208,8 +208,8 @@ namespace Salary.DataAccess
                 sec.New = true;
                 SetEnvTo(sec);
                 sec.BeginUpdate();
-                sec[DataField.Dep4ID] = ids[0];
-                sec[DataField.SecHD] = 999;
+                sec[DataField.DeptID] = ids[0];
+                sec[DataField.SecID] = 999;
                 sec[DataField.SecName] = "离退";
                 sec[DataField.SuperSection] = 0;
                 sec.EndUpdate();
@@ -267,7 +267,7 @@ namespace Salary.DataAccess
 			{
 				if(_Department == null)
 				{
-					int deptid = (int)this[DataField.Dep4ID.FieldDesc];
+					int deptid = (int)this[DataField.DeptID.FieldDesc];
 					_Department = new Department(deptid);
 					SetEnvTo(_Department);
 				}
@@ -275,7 +275,7 @@ namespace Salary.DataAccess
 			}
 			set
 			{				
-				this[DataField.Dep4ID.FieldDesc] = value[DataField.Dep4ID.FieldDesc];
+				this[DataField.DeptID.FieldDesc] = value[DataField.DeptID.FieldDesc];
                 this[DataField.SuperSection.FieldDesc] = 0;
 				_Department = null;
 			}
@@ -331,7 +331,7 @@ namespace Salary.DataAccess
             {
                 if (_Department == null)
                 {
-                    int deptid = (int)this[DataField.Dep4ID];
+                    int deptid = (int)this[DataField.DeptID];
                     _Department = new BaseInfoDepartment(deptid);
                     SetEnvTo(_Department);
                 }

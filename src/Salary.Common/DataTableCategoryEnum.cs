@@ -1,0 +1,10 @@
+namespace Salary.Common
+{
+    /// <summary>
+    /// The kinds of records that can be restored.
+    /// </summary>
+    public enum DataTableCategoryEnum
+    {
+        Employee
+    }
+}
