@@ -24,14 +24,28 @@ namespace Salary.Common.DataSqlHelper
         }
 
         /// <summary>
-        /// A field found in a table already in the clause adds nothing; otherwise its own table.
+        /// A field found in a table already in the clause adds nothing; otherwise its own table,
+        /// or, when that joins no table of the clause, another of its tables that does.
         /// </summary>
         public void AddTable(DataField field)
         {
-            if (Holder(field.FieldName) == null)
+            if (Holder(field.FieldName) != null) return;
+            DataTable table = field.Table;
+            foreach (DataTable t in field.Tables)
             {
-                AddTable(field.Table);
+                if (Joins(table)) break;
+                if (Joins(t)) table = t;
             }
+            AddTable(table);
+        }
+
+        private bool Joins(DataTable table)
+        {
+            foreach (DataTable t in _Tables)
+            {
+                if (HoldsKeys(t, table) || HoldsKeys(table, t)) return true;
+            }
+            return _Tables.Count == 0;
         }
 
         public void AddTable(DataFieldCollection fields)

@@ -25,11 +25,21 @@ namespace Salary.Common.Field
 
         private string _FieldName;
         private string _FieldDesc;
+        private DataTable _Table;
 
         public DataField(string name, string desc)
         {
             _FieldName = name == null ? "" : name.Trim().ToLower();
             _FieldDesc = desc;
+        }
+
+        /// <summary>
+        /// A field as one table holds it: its Table is that table.
+        /// </summary>
+        internal DataField(string name, string desc, DataTable table)
+            : this(name, desc)
+        {
+            _Table = table;
         }
 
         /// <summary>
@@ -76,13 +86,15 @@ namespace Salary.Common.Field
         }
 
         /// <summary>
-        /// The table the field belongs to; a fixed field shared by several tables belongs to the
+        /// The table the field belongs to; a fixed field of a table's FixFields belongs to that
+        /// table, otherwise a fixed field shared by several tables belongs to the
         /// one its name starts with (emp_, dept_, sec_), and etype_id to the employee table.
         /// </summary>
         public DataTable Table
         {
             get
             {
+                if (_Table != null) return _Table;
                 DataTable[] tables = Tables;
                 if (tables.Length == 0) return null;
                 if (_FieldName.StartsWith("emp_") || _FieldName == "etype_id") return DataTable.EmployeeFix;

@@ -24,6 +24,7 @@ namespace Salary.Common.Field
         private bool _Dated;
         private string[] _Keys;
         private string[] _Fixed;
+        private DataField[] _FixFields;
 
         private DataTable(string tableName, string prefix, int maxIndex, bool etypeRelated, bool dated, string[] keys, string[] fixedNames)
         {
@@ -75,16 +76,28 @@ namespace Salary.Common.Field
             }
         }
 
+        /// <summary>
+        /// The named fields of this table, each with this table as its Table.
+        /// </summary>
         public DataFieldCollection FixFields
         {
             get
             {
-                DataFieldCollection fields = new DataFieldCollection();
-                for (int i = 0; i < _Fixed.Length; i++)
+                if (_FixFields == null)
                 {
-                    fields.Add(DataField.Named(_Fixed[i]));
+                    DataField[] fields = new DataField[_Fixed.Length];
+                    for (int i = 0; i < _Fixed.Length; i++)
+                    {
+                        fields[i] = new DataField(_Fixed[i], DataField.Named(_Fixed[i]).FieldDesc, this);
+                    }
+                    _FixFields = fields;
                 }
-                return fields;
+                DataFieldCollection collection = new DataFieldCollection();
+                foreach (DataField f in _FixFields)
+                {
+                    collection.Add(f);
+                }
+                return collection;
             }
         }
 
