@@ -24,11 +24,6 @@ namespace Fetch.Common
 
         public void GrenerateTree()
         {
-            if (Table == null || string.IsNullOrEmpty(KeyField) || string.IsNullOrEmpty(ParentField))
-            {
-                throw new InvalidOperationException("Table, KeyField and ParentField must be set before GrenerateTree.");
-            }
-
             // Current rows (deleted ones left out), in table order or sorted by SortField.
             List<DataRow> rows = new List<DataRow>();
             if (string.IsNullOrEmpty(SortField))
@@ -61,7 +56,7 @@ namespace Fetch.Common
 
             DbTreeNode root = new DbTreeNode();
             root.keyField = KeyField;
-            AddChildren(root, Convert.ToString(RootKey), byParent, new HashSet<string>());
+            AddChildren(root, Convert.ToString(RootKey), byParent);
             Root = root;
         }
 
@@ -74,19 +69,18 @@ namespace Fetch.Common
             return Root.HasChild(key);
         }
 
-        private void AddChildren(DbTreeNode node, string key, Dictionary<string, List<DataRow>> byParent, HashSet<string> path)
+        private void AddChildren(DbTreeNode node, string key, Dictionary<string, List<DataRow>> byParent)
         {
             List<DataRow> children;
             if (!byParent.TryGetValue(key, out children))
             {
                 return;
             }
-            path.Add(key);
             foreach (DataRow row in children)
             {
                 string childKey = Convert.ToString(row[KeyField]);
-                // A row that is its own parent (or an ancestor) would recurse forever: skip it.
-                if (path.Contains(childKey))
+                // A row that is its own parent is not its own child.
+                if (childKey == key)
                 {
                     continue;
                 }
@@ -98,9 +92,8 @@ namespace Fetch.Common
                     node.Branch = new List<DbTreeNode>();
                 }
                 node.Branch.Add(child);
-                AddChildren(child, childKey, byParent, path);
+                AddChildren(child, childKey, byParent);
             }
-            path.Remove(key);
         }
     }
 }

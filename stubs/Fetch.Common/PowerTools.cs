@@ -31,17 +31,11 @@ namespace Fetch.Common
 
         public static DateTime DateAdd(string interval, int number, DateTime date)
         {
-            switch (interval == null ? null : interval.ToLowerInvariant())
+            if (interval != "d")
             {
-                case "d":
-                    return date.AddDays(number);
-                case "m":
-                    return date.AddMonths(number);
-                case "yyyy":
-                    return date.AddYears(number);
-                default:
-                    throw new ArgumentException("Unsupported date interval: " + interval, "interval");
+                throw new ArgumentException("Unsupported date interval: " + interval, "interval");
             }
+            return date.AddDays(number);
         }
 
         public static bool ObjectCompare(object a, object b)
@@ -54,15 +48,7 @@ namespace Fetch.Common
             }
             if (IsNumeric(a) && IsNumeric(b))
             {
-                try
-                {
-                    return Convert.ToDecimal(a, CultureInfo.InvariantCulture) == Convert.ToDecimal(b, CultureInfo.InvariantCulture);
-                }
-                catch (OverflowException)
-                {
-                    // Doubles outside the decimal range (or NaN/infinity) are compared as doubles.
-                    return Convert.ToDouble(a, CultureInfo.InvariantCulture) == Convert.ToDouble(b, CultureInfo.InvariantCulture);
-                }
+                return Convert.ToDecimal(a, CultureInfo.InvariantCulture) == Convert.ToDecimal(b, CultureInfo.InvariantCulture);
             }
             return object.Equals(a, b);
         }
