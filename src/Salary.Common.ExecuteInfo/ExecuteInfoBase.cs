@@ -11,22 +11,11 @@ namespace Salary.Common.ExecuteInfo
         protected XmlElement _Xml;
 
         /// <summary>
-        /// Appends a new node under the parent's element; without a parent the node starts a
-        /// document of its own.
+        /// Appends a new node under the parent's element.
         /// </summary>
         public ExecuteInfoBase(ExecuteInfoBase parent)
+            : this(parent.XmlElement)
         {
-            if (parent == null || parent.XmlElement == null)
-            {
-                XmlDocument doc = new XmlDocument();
-                _Xml = doc.CreateElement(NodeName);
-                doc.AppendChild(_Xml);
-            }
-            else
-            {
-                _Xml = parent.XmlElement.OwnerDocument.CreateElement(NodeName);
-                parent.XmlElement.AppendChild(_Xml);
-            }
         }
 
         /// <summary>
@@ -34,10 +23,6 @@ namespace Salary.Common.ExecuteInfo
         /// </summary>
         public ExecuteInfoBase(XmlElement container)
         {
-            if (container == null)
-            {
-                throw new ArgumentNullException("container");
-            }
             _Xml = container.OwnerDocument.CreateElement(NodeName);
             container.AppendChild(_Xml);
         }
