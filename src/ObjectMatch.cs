@@ -103,19 +103,9 @@ namespace Salary.DataAccess
                     switch (matchmode) 
                     {
                         case MatchMode.Para4:
-                            // Only a single row counts as a match. Zero rows give null, and
-                            // several rows are returned with IsMatch left false.
                             result = EmpMatch_Para4(matchpara[0], matchpara[1], matchpara[2],matchpara[3]);
-                            if (result != null && result.Length == 1)
-                            {
-                                setObjectMatch(result[0], "employee", matchpara[0], matchpara[1], matchpara[2],matchpara[3]);
-                                ismatch = true;
-                            }
                             break;
                         case MatchMode.Para3_name:
-                            // The two Para3 modes and Para2 return whatever the database gives.
-                            // They never cache and never set IsMatch, even when exactly one row
-                            // comes back.
                             result = EmpMatch_Para3_name(matchpara[0], matchpara[1], matchpara[2]);
                             break;
                         case MatchMode.Para3_sfzhm:
@@ -129,21 +119,18 @@ namespace Salary.DataAccess
                             // entries. The result is cached under the first four, so a later call
                             // with the same fields hits the cache in any mode.
                             result = EmpMatch_ID(matchpara[4]);
-                            if (result != null && result.Length == 1)
-                            {
-                                setObjectMatch(result[0], "employee", matchpara[0], matchpara[1], matchpara[2], matchpara[3]);
-                                ismatch = true;
-                            }
                             break;
                         case MatchMode.Default:
                             // Default behaves the same as Para4.
                             result = EmpMatch_Para4(matchpara[0], matchpara[1], matchpara[2],matchpara[3]);
-                            if (result != null && result.Length == 1)
-                            {
-                                setObjectMatch(result[0], "employee", matchpara[0], matchpara[1], matchpara[2], matchpara[3]);
-                                ismatch = true;
-                            }
                             break;
+                    }
+                    // In every mode only a single row counts as a match. Zero rows give null, and
+                    // several rows are returned with IsMatch left false.
+                    if (result != null && result.Length == 1)
+                    {
+                        setObjectMatch(result[0], "employee", matchpara[0], matchpara[1], matchpara[2], matchpara[3]);
+                        ismatch = true;
                     }
                     break;
                 case "department":
