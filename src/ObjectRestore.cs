@@ -42,9 +42,8 @@ namespace Salary.DataAccess
             for (int i = 0; i < empids.Length; i++)
             {
                 object obj1 = context.ExecuteScalar(string.Format(employeefixbyDate, empids[i]));
-                // Ids with no matching fixed record are skipped.
                 if (obj1 == null)
-                    continue;
+                    return false;
                 int etype = (int)obj1;
                 string strDeleteSQl;
                 string strSQL;
