@@ -70,8 +70,7 @@ namespace Salary.DataAccess
             if(_Caller.ExeInfoContainer != null)
                 _ExeInfo = new CommandExeInformation(_Caller.ExeInfoContainer, message);
             hasTable = true;
-            // One slot per grid row, filled lazily by LineCommand; ExecuteInTabl reuses slot 0 for
-            // the joined command.
+            // One slot per grid row, filled lazily by LineCommand.
             _Commands =new UpdateCommand[matrix.RowCount];
         }
         /// <summary>
@@ -176,11 +175,6 @@ namespace Salary.DataAccess
         
         UpdateCommand TotalCommand()
         {
-            // Checks slot 0 of the row cache, so if LineCommand has already filled it, that row's
-            // command is returned in place of the joined one.
-            if (_Commands.Length >0 && _Commands[0] != null)
-                return _Commands[0];
-
             UpdateCommand command = new UpdateCommand(_Caller, _Anfo.Time, _Update,_ExeInfo);
             string[] keys = new string[KeyCount];
 

@@ -78,9 +78,11 @@ namespace Salary.DataAccess
         void CheckCol()
         {
             _Context.ExecuteReader(_SQL);
-            if (_Context.Reader.Read())
+            // The reader is closed before the checks, so a refused query leaves the context usable.
+            System.Data.DataTable table = _Context.Reader.Read() ? _Context.Reader.GetSchemaTable() : null;
+            _Context.Reader.Close();
+            if (table != null)
             {
-                System.Data.DataTable table = _Context.Reader.GetSchemaTable();
                 if (table.Rows.Count != _Cols.Length)
                     throw new Exception("提供的查询与列说明不符。");
                 for (int i = 0; i < _Cols.Length; i++)
@@ -91,7 +93,6 @@ namespace Salary.DataAccess
                         _Cols[i].ColumnName = (string)table.Rows[i]["ColumnName"];
                 }
             }
-            _Context.Reader.Close();
         }
         UpdateCommand _Command;
 

@@ -82,6 +82,19 @@ namespace Fetch.DatabaseAccess
             NpgsqlCommand select = new NpgsqlCommand("select * from " + table.TableName, (NpgsqlConnection)conn, (NpgsqlTransaction)tx);
             NpgsqlDataAdapter adapter = new NpgsqlDataAdapter(select);
             NpgsqlCommandBuilder builder = new NpgsqlCommandBuilder(adapter);
+            // Inserts are written here: the builder reads the table's schema on a connection of its
+            // own, which does not see a table created in this transaction (MatrixCommand's).
+            string[] names = new string[table.Columns.Count];
+            string[] values = new string[names.Length];
+            NpgsqlCommand insert = new NpgsqlCommand("", (NpgsqlConnection)conn, (NpgsqlTransaction)tx);
+            for (int i = 0; i < names.Length; i++)
+            {
+                names[i] = table.Columns[i].ColumnName;
+                values[i] = "@p" + i;
+                insert.Parameters.Add(new NpgsqlParameter("p" + i, DBNull.Value) { SourceColumn = names[i] });
+            }
+            insert.CommandText = "insert into " + table.TableName + " (" + string.Join(",", names) + ") values (" + string.Join(",", values) + ")";
+            adapter.InsertCommand = insert;
             return adapter.Update(table);
         }
 
