@@ -216,8 +216,8 @@ namespace Salary.DataAccess
 
             // Field names and expressions are appended to sbTC so Execute and Check can find every
             // table the assignments refer to.
-            this.sbTC.Append(field.FieldName).Append(' ');
-            this.sbTC.Append(exp.Exp).Append(' ');
+            this.sbTC.Append(field.FieldName);
+            this.sbTC.Append(exp.Exp);
 
             // 加入操作单元数组。
             bool found = false;
