@@ -224,7 +224,7 @@ namespace Salary.DataAccess
 		private bool CotainsFields(DataFieldCollection addtionalFields)
 		{
 			for(int i=0;i<addtionalFields.Count;i++)
-				if(!Fields.Contains(addtionalFields[i]))
+				if(!Tables[0].Columns.Contains(addtionalFields[i].FieldName))
 					return false;
 			return true;
 		}
@@ -334,11 +334,11 @@ namespace Salary.DataAccess
 				if(((DeptSelectItem)List[i]).ID==id)
 				{
 					if(item.Style=="+")
-						return 1;
-					if(item.Style=="-")
 						return 0;
-					if(item.Style=="*")
+					if(item.Style=="-")
 						return 2;
+					if(item.Style=="*")
+						return 1;
 					if(item.Style=="/")
 						return 5;
 				}
@@ -457,7 +457,7 @@ namespace Salary.DataAccess
 		/// </summary>
 		private void RemoveSons(ArrayList al,DbTreeNode node)
 		{
-			// Depth-first; only the first matching copy of each subdepartment ID is removed.
+			// Depth-first; every copy of each subdepartment ID is removed.
 			if(node.Branch!=null)
 			{
 				for(int i=0;i<node.Branch.Count;i++)
@@ -469,7 +469,6 @@ namespace Salary.DataAccess
 						{
 
 							al.RemoveAt(j);
-							break;
 						}
 					}
 					RemoveSons(al,node.Branch[i]);
