@@ -132,13 +132,13 @@ namespace Salary.DataAccess
             DateTime today = TimeController.CurrentDate(context);
             DataField[] keys = _Target.KeyFields;
             long changed = 0;
+            string where = "";
+            for (int i = 0; i < keys.Length; i++)
+            {
+                where += keys[i].FieldName + "=@p" + i + " and ";
+            }
             foreach (object[] values in Select())
             {
-                string where = "";
-                for (int i = 0; i < keys.Length; i++)
-                {
-                    where += keys[i].FieldName + "=@p" + i + " and ";
-                }
                 IDbCommand select = context.GetCommand("select * from " + _Target.TableName + " where " + where
                     + _Time.TableTimeString(_Target.TableName, context) + " and " + _Time.TableVersionString(_Target.TableName, context), values);
                 DataSet ds = new DataSet();

@@ -31,10 +31,16 @@ namespace Salary.Common.DataSqlHelper
         {
             if (Holder(field.FieldName) != null) return;
             DataTable table = field.Table;
-            foreach (DataTable t in field.Tables)
+            if (!Joins(table))
             {
-                if (Joins(table)) break;
-                if (Joins(t)) table = t;
+                foreach (DataTable t in field.Tables)
+                {
+                    if (Joins(t))
+                    {
+                        table = t;
+                        break;
+                    }
+                }
             }
             AddTable(table);
         }
@@ -68,7 +74,7 @@ namespace Salary.Common.DataSqlHelper
         {
             foreach (DataTable table in _Tables)
             {
-                if (new DataField(fieldName, "").IsFieldOf(table)) return table;
+                if (table.Holds(fieldName)) return table;
             }
             return null;
         }
