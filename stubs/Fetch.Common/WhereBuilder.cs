@@ -5,7 +5,8 @@ using System.Collections.Generic;
 namespace Fetch.Common
 {
     /// <summary>
-    /// Collects SQL conditions and joins them with "and" into a where clause.
+    /// Collects SQL conditions and joins them with "and" into a where clause; each condition is
+    /// kept whole in brackets, so an "or" inside one stays inside it.
     /// </summary>
     public class WhereBuilder
     {
@@ -17,7 +18,7 @@ namespace Fetch.Common
             {
                 return;
             }
-            _Conditions.Add(condition.Trim());
+            _Conditions.Add("(" + condition.Trim() + ")");
         }
 
         public string EndString()

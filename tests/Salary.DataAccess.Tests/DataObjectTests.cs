@@ -184,6 +184,19 @@ namespace Salary.DataAccess.Tests
         }
 
         [Fact]
+        public void UpdateCommandKeepsAnOrConditionWithinItsOtherCriteria()
+        {
+            Context context = Database.Context();
+            Update update = Begin(context);
+            UpdateCommand cmd = new UpdateCommand(new Caller(false), "或", new TimeScope(context), update);
+            cmd.Set(new DataField("eud04", ""), 9);
+            cmd.Where = new Expression("dept_id=2 or sec_id=3");
+            Assert.Equal(4L, cmd.Execute());
+            update.EndUpdate();
+            Assert.Equal("3,4,5,6", Scalar(context, "select string_agg(emp_id::text, ',' order by emp_id) from employeeunfix where eud04=9"));
+        }
+
+        [Fact]
         public void AmbiguousAndWorkflowLockedUpdatesAreRefused()
         {
             Context context = Database.Context();

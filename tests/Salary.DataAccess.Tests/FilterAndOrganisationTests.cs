@@ -69,9 +69,9 @@ namespace Salary.DataAccess.Tests
             Assert.Equal("", ri.Clause(context));
             ri.DeptIDs = new int[] { 1, 2 };
             ri.SecID = 3;
-            Assert.Equal("dept_id in ( 1,2 )", ri.Clause(context).Trim());
+            Assert.Equal("(dept_id in ( 1,2 ))", ri.Clause(context));
             ri.DeptID = 1;
-            ri.AddtionalCondition = new Expression("efc05 like '%0505%'");
+            ri.AddtionalCondition = new Expression("efc05 like '%0505%' or emp_id=4");
             ri.EmpIDs = new int[] { 4, 5, 6 };
             Assert.Equal(new int[] { 5 }, Keys(ri, context));
             Assert.Equal(new int[] { 3, 1 }, ri.QuickIDs(DataTable.Section, context).Single());
