@@ -354,9 +354,9 @@ namespace Salary.DataAccess
 				{
 					etypeId = (int)_DS.Tables[_FixTable.TableName].Rows[0]["etype_id"];
 				}
-				// The key combines etype and caption, e.g. "3_Salary", so equal captions under
-				// different etypes stay apart.
-				key = etypeId.ToString()+"_"+desc;
+				// The key combines fixed table, etype and caption, e.g. "employeefix_3_Salary", so
+				// equal captions of different tables or etypes stay apart.
+				key = _FixTable.TableName+"_"+etypeId.ToString()+"_"+desc;
 				if (currVerFields.Contains(key))
 				{
 					return (DataField)currVerFields[key];

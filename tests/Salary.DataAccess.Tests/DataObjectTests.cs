@@ -47,6 +47,20 @@ namespace Salary.DataAccess.Tests
         }
 
         [Fact]
+        public void AUnitAndASectionReadTheirOwnUnitIdByTheSameCaption()
+        {
+            Context context = Database.Context();
+            TimeScope time = new TimeScope(context);
+            Department dept = new Department(2);
+            dept.SetEnv(context, time);
+            Assert.Equal(2, dept["单位ID"]);
+            Section sec = new Section(1, 3);
+            sec.SetEnv(context, time);
+            Assert.Equal(1, sec["单位ID"]);
+            Assert.Equal("总公司", sec.Department["单位名称"]);
+        }
+
+        [Fact]
         public void MissingKeysAndCaptionsWithNoFieldOrSeveralFieldsFail()
         {
             Context context = Database.Context();
