@@ -137,13 +137,12 @@ namespace Salary.DataAccess
                     int p = 0;
                     for (int i = 0; i < _Cols.Length; i++)
                     {
-                        // This tests IsKeyColumn alone, while the key arrays below hold only keys
-                        // that also have a ColumnField, so the placeholders and the filled values
-                        // agree only when every key column has a field.
-                        if (_Cols[i].IsKeyColumn)
+                        // Like the key arrays below, only key columns with a ColumnField count,
+                        // and the record's side is that field.
+                        if (_Cols[i].IsKeyColumn && _Cols[i].ColumnField != null)
                         {
                             if (p > 0) _lineWhereFormat += " and ";
-                            _lineWhereFormat += _Cols[i].ColumnName + " = {" + p + "}";
+                            _lineWhereFormat += _Cols[i].ColumnField.FieldName + " = {" + p + "}";
                             p++;
                         }
                     }

@@ -84,6 +84,22 @@ namespace Salary.DataAccess.Tests
         }
 
         [Fact]
+        public void GridColumnsNamedOtherThanTheirFieldsKeyOnTheirFields()
+        {
+            Context context = Database.Context();
+            Update update = Begin(context);
+            DefaultColumn staff = Column("efc02", SepporpedType.String, true), pay = Column("eud05", SepporpedType.Decimal, false);
+            staff._ColumnName = "staff_no";
+            pay._ColumnName = "pay";
+            ICommandColumn[] cols = new ICommandColumn[] { staff, pay };
+            string[] names = new string[] { "staff_no", "pay" };
+            Assert.Equal(1, new MatrixCommand(new Grid(names, new object[] { "A001", 5m }), cols, new RuntimeInfo(context), new Caller(false), "", update).Execute());
+            Assert.Equal(1, new MatrixCommand(new Grid(names, new object[] { "A002", 6m }), cols, new RuntimeInfo(context), new Caller(false), "", update).ExecuteInTabl());
+            update.EndUpdate();
+            Assert.Equal("1 5,2 6", Scalar("select string_agg(emp_id||' '||eud05, ',' order by emp_id) from employeeunfix where eud05 is not null"));
+        }
+
+        [Fact]
         public void CheckFindsGridRowsThatHitNoRecordOrSeveral()
         {
             Context context = Database.Context();
