@@ -93,6 +93,7 @@ namespace Salary.DataAccess
                 else
                     etype.ID=0;
                 Salary.DataConfig.Field.Field FldDefine=Salary.DataConfig.Field.FieldDictionary.GetField(fld,etype,ts,fixContext);     
+                fixContext.Close();
 
                 //修改：XXX（人名） +Fromdate+的 字段名+为：新值+；原值：+旧值
                 str_InnerMessage.Append("修改：").Append(EmpName.Trim()).Append(this.Get("FromDate")).Append("的").Append(FldDefine.FieldDesc.Trim());

@@ -618,6 +618,7 @@ namespace Salary.DataAccess
 					{
 						this.Scope = ScopeDataAccess.SearchByID(int.Parse(item[1]), systemContext);
 					}
+					systemContext.Close();
 				}
 				else if(item[0] == "SecID")
 				{
