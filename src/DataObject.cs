@@ -192,8 +192,9 @@ namespace Salary.DataAccess
 				sql += _Time.TableVersionString(_FixTable.TableName, _Context);
 				oCmd.CommandText = sql;
                 int n = _Context.db.Fill(oCmd, _DS, _FixTable.TableName);
-				// More than one row means the key and time filter failed to pick one record.
-				if (n > 1)
+				// More than one row means the key and time filter failed to pick one record; no row
+				// fails too when only some fields are loaded, as no blank row is built for them.
+				if (n > 1 || (n == 0 && NeededFields != null))
 				{
                     _DS = null;
                     return false;
@@ -584,6 +585,7 @@ namespace Salary.DataAccess
 			else
 			{
 				key = (int)o + 1;
+				if (key == 999) key = 1001;
 			}
 			return key;
 

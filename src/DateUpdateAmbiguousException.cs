@@ -58,11 +58,11 @@ namespace Salary.DataAccess {
 					str.Append("试图修改");
 					str.Append(statement._Items[i].Field.FieldName);
 					str.Append("为:");
-					// ToString on a null value here throws, though null on just one side still
+					// A null value is written as an empty text, and null on just one side still
 					// counts as a difference.
-					str.Append(value1[i+statement.Target.KeyFields.Length].ToString());
+					str.Append(value1[i+statement.Target.KeyFields.Length]);
 					str.Append("和");
-					str.Append(value2[i+statement.Target.KeyFields.Length].ToString());
+					str.Append(value2[i+statement.Target.KeyFields.Length]);
 					str.Append("；");
 
 				}

@@ -35,7 +35,7 @@ namespace Salary.DataAccess
         /// <summary>
         /// Next log ids are cached per connection string for the whole process, so the database
         /// max(id) is read only once per database; other processes writing UpdateLog are not seen
-        /// after that.
+        /// after that. Access to it is locked, so two updates ending at once get different ids.
         /// </summary>
         private static Hashtable _htMaxIDs = new Hashtable();
         
@@ -44,26 +44,29 @@ namespace Salary.DataAccess
         /// </summary>
         private int MAXID()
         {
-            int  max;
-            if(_htMaxIDs.Contains(this._Context.db.DbConnectString))
+            lock(_htMaxIDs)
             {
-                max = (int)_htMaxIDs[this._Context.db.DbConnectString];
+                int  max;
+                if(_htMaxIDs.Contains(this._Context.db.DbConnectString))
+                {
+                    max = (int)_htMaxIDs[this._Context.db.DbConnectString];
+                    _htMaxIDs[this._Context.db.DbConnectString] = ++max;
+                    return max;
+                }
+
+                // First use for this database: continue from the highest existing id, e.g. max 41
+                // gives 42; an empty table gives 1.
+                object o = _Context.ExecuteScalar("select max(id) from UpdateLog");
+                if(o is System.DBNull)
+                {
+                    _htMaxIDs[this._Context.db.DbConnectString] = 1;
+                    return 1;
+                }
+            
+                max = (int)o;
                 _htMaxIDs[this._Context.db.DbConnectString] = ++max;
                 return max;
             }
-
-            // First use for this database: continue from the highest existing id, e.g. max 41
-            // gives 42; an empty table gives 1.
-            object o = _Context.ExecuteScalar("select max(id) from UpdateLog");
-            if(o is System.DBNull)
-            {
-                _htMaxIDs[this._Context.db.DbConnectString] = 1;
-                return 1;
-            }
-            
-            max = (int)o;
-            _htMaxIDs[this._Context.db.DbConnectString] = ++max;
-            return max;
         }
 
         private int _ID=0;
@@ -139,8 +142,11 @@ namespace Salary.DataAccess
         /// </summary>
         public void BeginUpdate()
         {
-            // Repeated calls are ignored; nesting does not create a second transaction.
+            // Repeated calls are ignored; nesting does not create a second transaction. A new
+            // session starts with no log items, so those of an ended or cancelled one are not
+            // written again.
             if(this._inUpdateMode)return;
+            _LogItems.Clear();
 
             // 打开会话。
             if(this._Context.Confection.State != ConnectionState.Open)

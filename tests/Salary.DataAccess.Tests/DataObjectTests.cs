@@ -66,6 +66,7 @@ namespace Salary.DataAccess.Tests
             Context context = Database.Context();
             TimeScope time = new TimeScope(context);
             Assert.False(new Employee(999).SetEnv(context, time));
+            Assert.False(new BaseInfoEmployee(999).SetEnv(context, time));
             Employee emp = new Employee(1);
             emp.SetEnv(context, time);
             Assert.Equal("", emp["职务"]);
@@ -114,6 +115,13 @@ namespace Salary.DataAccess.Tests
             update.CancelUpdate();
             Assert.Equal(3200m, Scalar(context, "select eud00 from employeeunfix where emp_id=2"));
             Assert.Equal(logs, Scalar(context, "select count(*) from UpdateLogDetail"));
+            update.BeginUpdate();
+            UpdateCommand cmd = new UpdateCommand(new Caller(false), "", new TimeScope(context), update);
+            cmd.Set(new DataField("eud06", ""), 5);
+            cmd.Where = new Expression("emp_id=2");
+            cmd.Execute();
+            update.EndUpdate();
+            Assert.Equal("eud06", Scalar(context, "select string_agg(field_name, ',') from UpdateLogDetail where id=@p0", update.ID));
 
             TimeScope current = new TimeScope(context);
             Employee old = new Employee(2);
@@ -148,6 +156,14 @@ namespace Salary.DataAccess.Tests
             Assert.Equal("新员工", Scalar(context, "select emp_name from employeefix where emp_id=@p0 and dept_id=3", emp.EmpID));
             Assert.Equal(1L, Scalar(context, "select count(*) from employeeunfix where emp_id=@p0", emp.EmpID));
             Assert.Equal("新部门", Scalar(context, "select sec_name from section where dept_id=3 and sec_id=1"));
+
+            update = Begin(context);
+            context.ExecuteNonQuery("insert into departmentfix (dept_id, bgn_date, end_date, implement_date, disable_date) values (998, '2000-01-01', '2000-01-31', '2000-01-01', '2000-01-31')");
+            dept = new Department(0);
+            dept.SetEnv(new Caller(false), update, new TimeScope(context));
+            dept.EndUpdate();
+            Assert.Equal(1001, dept.IDS[0]);
+            update.CancelUpdate();
         }
 
         [Fact]
