@@ -157,7 +157,7 @@ namespace Salary.DataAccess
                         return new int[] { Convert.ToInt32(match[0]["部门ID"]) };
                     }
                     // Both values are passed on unchanged. SecMatch compares the first one against
-                    // the DeptID field.
+                    // the unit code.
                     result = SecMatch(matchpara[0], matchpara[1]);
                     if (result != null && result.Length == 1)
                     {
@@ -510,14 +510,14 @@ namespace Salary.DataAccess
 
             return result;
         }
-        private int[] SecMatch(string dept_id, string bmmc)
+        private int[] SecMatch(string dwdm, string bmmc)
         {
             TimeScope ts = new TimeScope(context);
             TableClause tc = new TableClause();
             #region  构造sql语句
             // DataField.SecName is joined as an object, not through .FieldName as the other fields
             // are.
-            string p_dwmc = DataField.DeptID.FieldName + " = " + context.db.DBString(dept_id)
+            string p_dwmc = "dfc00 = " + context.db.DBString(dwdm)
                 + " and " + DataField.SecName + " = " + context.db.DBString(bmmc);
             tc.AddTable(p_dwmc);
 
@@ -562,8 +562,8 @@ namespace Salary.DataAccess
         {
             // Input that does not match the pattern is returned unchanged. A null input makes
             // Regex.IsMatch throw ArgumentNullException.
-            if (Regex.IsMatch(sfzhm, "[0-9]^6[19|20]((0[1-9])|([10-12]))((0[1-9])|[10-31])[0-9xX]"))
-                return sfzhm.Substring(0, 6) + sfzhm.Substring(7, 9);
+            if (Regex.IsMatch(sfzhm, "^[0-9]{6}(19|20)[0-9]{2}((0[1-9])|(1[0-2]))((0[1-9])|([12][0-9])|(3[01]))[0-9]{3}[0-9xX]$"))
+                return sfzhm.Substring(0, 6) + sfzhm.Substring(8, 9);
             else
                 return sfzhm;
         }

@@ -757,9 +757,9 @@ namespace Salary.DataAccess
 						canNillTime = true;
 						break;
 					case "deptids":
-						// The list is ignored when a "deptid" key has already set DeptID; this
-						// depends on the key order in the collection.
-						if(this.DeptID == 0)
+						// The list is ignored when the request also sets DeptID by a "deptid" key;
+						// a DeptID from the logon default gives way to it.
+						if(!PowerTools.IsInteger(NVC["deptid"]))
 						{
 							string[] deptIDs = value.Split(',');
 							ArrayList al = new ArrayList();

@@ -59,6 +59,9 @@ namespace Salary.DataAccess.Tests
             Assert.Equal(new DateTime(2024, 2, 29), ri.Time.ToDate);
             Assert.Equal("2", ri.EC.ToString());
             Assert.Equal(new int[] { 4 }, Keys(ri, context));
+            NameValueCollection list = new NameValueCollection();
+            list.Add("deptids", "2,3");
+            Assert.Equal(new int[] { 2, 3 }, new RuntimeInfo(list, context).DeptIDs);
         }
 
         [Fact]

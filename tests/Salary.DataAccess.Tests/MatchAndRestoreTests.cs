@@ -36,11 +36,12 @@ namespace Salary.DataAccess.Tests
         }
 
         [Fact]
-        public void MatchesASectionByDepartmentAndName()
+        public void MatchesASectionByUnitCodeAndName()
         {
             ObjectMatch m = new ObjectMatch(Database.Context());
-            Assert.Equal(new int[] { 1 }, m.DataObjectMatch("section", ObjectMatch.MatchMode.Default, "2", "综合部"));
+            Assert.Equal(new int[] { 1 }, m.DataObjectMatch("section", ObjectMatch.MatchMode.Default, "002", "综合部"));
             Assert.True(m.IsMatch);
+            Assert.Null(m.DataObjectMatch("section", ObjectMatch.MatchMode.Default, "1", "财务部"));
         }
 
         [Fact]
@@ -52,7 +53,7 @@ namespace Salary.DataAccess.Tests
             Assert.Equal(new int[] { 4 }, m.DataObjectMatch("employee", ObjectMatch.MatchMode.Para2, "0'1", "B'2", "O'Brien", "1'2"));
             Assert.True(m.IsMatch);
             Assert.Equal(new int[] { 3 }, m.DataObjectMatch("department", ObjectMatch.MatchMode.Default, "003"));
-            Assert.Equal(new int[] { 2 }, m.DataObjectMatch("section", ObjectMatch.MatchMode.Default, "1", "财务部"));
+            Assert.Equal(new int[] { 2 }, m.DataObjectMatch("section", ObjectMatch.MatchMode.Default, "001", "财务部"));
             context.BeginTrans();
             try
             {
@@ -61,11 +62,11 @@ namespace Salary.DataAccess.Tests
                 ObjectMatch fresh = new ObjectMatch(context);
                 Assert.Null(fresh.DataObjectMatch("department", ObjectMatch.MatchMode.Default, "003"));
                 Assert.False(fresh.IsMatch);
-                Assert.Null(fresh.DataObjectMatch("section", ObjectMatch.MatchMode.Default, "1", "财务部"));
+                Assert.Null(fresh.DataObjectMatch("section", ObjectMatch.MatchMode.Default, "001", "财务部"));
                 Assert.False(fresh.IsMatch);
                 Assert.Equal(new int[] { 3 }, m.DataObjectMatch("department", ObjectMatch.MatchMode.Default, "003"));
                 Assert.True(m.IsMatch);
-                Assert.Equal(new int[] { 2 }, m.DataObjectMatch("section", ObjectMatch.MatchMode.Default, "1", "财务部"));
+                Assert.Equal(new int[] { 2 }, m.DataObjectMatch("section", ObjectMatch.MatchMode.Default, "001", "财务部"));
                 Assert.True(m.IsMatch);
             }
             finally
