@@ -190,7 +190,7 @@ namespace Salary.DataAccess
 		{
 			for(int i=0;i<addtionalFields.Count;i++)
 			{
-				if(addtionalFields[i].Table==DataTable.DepartmentFix)
+				if(addtionalFields[i].Table==DataTable.DepartmentFix && !Fields.Contains(addtionalFields[i]))
 					Fields.Add(addtionalFields[i]);
 			}
 			Init(time,context);
@@ -530,9 +530,8 @@ namespace Salary.DataAccess
 							AddSons(al,dsi.ID);
 							break;
 						case "-":
-							// Removing inside a forward loop skips the entry right after each
-							// removed one.
-							for(int j=0;j<al.Count;j++)
+							// Removing walks backwards, so every copy of the ID goes.
+							for(int j=al.Count-1;j>=0;j--)
 							{
 								if((int)al[j]==dsi.ID)
 								{
@@ -542,7 +541,7 @@ namespace Salary.DataAccess
 							}
 							break;
 						case "/":
-							for(int j=0;j<al.Count;j++)
+							for(int j=al.Count-1;j>=0;j--)
 							{
 								if((int)al[j]==dsi.ID)
 								{
@@ -580,7 +579,7 @@ namespace Salary.DataAccess
 			List.Clear();
 			// A null or empty string gives an empty selection.
 			if(str=="" || str==null)return true;
-			string[] tmpstr=str.Split(',');
+			string[] tmpstr=str.Split(new char[]{','},StringSplitOptions.RemoveEmptyEntries);
 			for(int i=0;i<tmpstr.Length;i++)
 			{
 				// A bare number counts as "+", e.g. "12" becomes "+12"; entries whose tail after
@@ -670,9 +669,9 @@ namespace Salary.DataAccess
 			ParentField=DeptFixDS.FLD_SUPER;
 			KeyField=DeptFixDS.FLD_ID;
 			SortField="";
-			Table=fixDs.Tables[0];
-			// A root row with ID 0 and parent -1 is added to the cached table, so every later user
-			// of that dataset sees it as well.
+			// A root row with ID 0 and parent -1 is added to a copy, so the cached dataset stays
+			// as it was loaded.
+			Table=fixDs.Tables[0].Copy();
 			if(Table.Select("dept_id=0").Length==0) //加一个总根
 			{
 				DataRow row=Table.NewRow ();

@@ -304,10 +304,10 @@ namespace Salary.DataAccess
 			DataRow[] curRows = table.Select(keyString);
 			for(int i=0;i<curRows.Length;i++)
 			{
-				// Rows that start on or after the current date are removed outright; older rows
-				// are closed on the last day of the month before the current date, so the whole
+				// Rows that start in the current month are removed outright; older rows are
+				// closed on the last day of the month before the current date, so the whole
 				// block is replaced by the imported grid.
-				if((DateTime)curRows[i]["implement_date"] >= currdnt)
+				if((DateTime)curRows[i]["implement_date"] >= PowerTools.FirstDayOfMonth(currdnt))
 				{
 					curRows[i].Delete();
 				}
@@ -369,10 +369,11 @@ namespace Salary.DataAccess
 					for(int i=0;i<curRows.Length;i++)
 					{
 						// When moving to the next employee, the previous employee's leftover rows
-						// are cleaned up. A row that starts today, or one whose disable date is on
-						// or before its implement date after being closed, would be an empty or
-						// negative interval, so it is deleted and not kept.
-						if((DateTime)curRows[i]["implement_date"] >= currdnt || (DateTime)curRows[i]["disable_date"] <= (DateTime)curRows[i]["implement_date"])
+						// are cleaned up. A row whose disable date is on or before its implement
+						// date after being closed, such as an unmatched row that starts today,
+						// would be an empty or negative interval, so it is deleted and not kept; a
+						// matched row reopened to the max date stays.
+						if((DateTime)curRows[i]["disable_date"] <= (DateTime)curRows[i]["implement_date"])
 						{
 							curRows[i].Delete();
 						}
@@ -422,7 +423,7 @@ namespace Salary.DataAccess
 			// the employee id changes.
 			for(int i=0;i<curRows.Length;i++)
 			{
-				if((DateTime)curRows[i]["implement_date"] >= currdnt || (DateTime)curRows[i]["disable_date"] <= (DateTime)curRows[i]["implement_date"])
+				if((DateTime)curRows[i]["disable_date"] <= (DateTime)curRows[i]["implement_date"])
 				{
 					curRows[i].Delete();
 				}

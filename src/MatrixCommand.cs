@@ -303,7 +303,7 @@ namespace Salary.DataAccess
             {
                 // Column positions here follow _Cols, so row[j] below lines up with _Cols[j].
                 DataColumn col = set.Tables[0].Columns.Add("col"+(i+1).ToString(), _Cols[i].ColumnDataType.Type); 
-                if (_Cols[i].IsKeyColumn)
+                if (_Cols[i].IsKeyColumn && _Cols[i].ColumnField != null)
                 {
                     keys[j++] = col;
                     col.AllowDBNull = false;

@@ -78,10 +78,10 @@ namespace Salary.DataAccess
             this.SortField = SecDS.FLD_ORDER;
 
             this.RootKey   = 0;
-            this.Table     = dataSource.Tables[0];
-            // When the source has no row with key 0, a placeholder "---" row is added with parent
-            // -1, so the root key below can be -1 and every top-level department (parent 0) hangs
-            // under it.
+            this.Table     = dataSource.Tables[0].Copy();
+            // When the source has no row with key 0, a placeholder "---" row is added to this copy
+            // with parent -1, so the root key below can be -1 and every top-level department
+            // (parent 0) hangs under it.
             if(Table.Select("sec_id=0").Length==0)
             {
                 DataRow dr = Table.NewRow();
