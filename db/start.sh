@@ -22,8 +22,12 @@ if [ ! -f "$data/PG_VERSION" ]; then
     chown postgres:postgres "$data"
     su postgres -c "$bin/initdb -D $data -U postgres --auth=trust -E UTF8 --locale=C.UTF-8" >/dev/null
 fi
-if ! su postgres -c "$bin/pg_ctl -D $data status" >/dev/null 2>&1; then
-    su postgres -c "$bin/pg_ctl -D $data -l /tmp/salary-pg.log -o '-h 127.0.0.1 -p 5432 -k /tmp' -w start" >/dev/null
+if ! "$bin/pg_isready" -q -h 127.0.0.1 -p 5432 -U postgres; then
+    # Nothing answers: a server that did not stop (its machine was copied while it ran) leaves lock
+    # files naming a process that is gone or is now another one, and this server would not start.
+    rm -f "$data/postmaster.pid" /tmp/.s.PGSQL.5432.lock
+    su postgres -c "$bin/pg_ctl -D $data -l /tmp/salary-pg.log -o '-h 127.0.0.1 -p 5432 -k /tmp' -w start" >/dev/null \
+        || { tail -n 20 /tmp/salary-pg.log; exit 1; }
 fi
 
 psql="psql -h 127.0.0.1 -p 5432 -U postgres -v ON_ERROR_STOP=1 -q"
