@@ -12,13 +12,13 @@ using Salary.DataAccess;
 class Program : ICommandCaller
 {
     public ExecuteInfoBase ExeInfoContainer { get { return null; } }
-    public string CallerDescriptiof { get { return "example"; } }
+    public string CallerDescription { get { return "example"; } }
     public int CallerStyle { get { return 1; } }
 
     static void Main()
     {
         Context context = new SystemContext(new Logon("example"));
-        EtypeCollectimn etypes = new EtypeSelection("*0").AllEtypes;
+        EtypeCollection etypes = new EtypeSelection("*0").AllEtypes;
         Update update = new Update(context, etypes);
         update.BeginUpdate();
         Employee emp = new Employee(1);

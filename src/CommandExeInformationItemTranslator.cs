@@ -76,7 +76,7 @@ namespace Salary.DataAccess
             sbSelect.Append(where.EndString());
             // The reader is only closed after the block below, so a throw while reading leaves it
             // open on the context.
-            context.ExecuteReader(tableClause.AttechFieldPrefix(sbSelect.ToString()));
+            context.ExecuteReader(tableClause.AttachFieldPrefix(sbSelect.ToString()));
             // With no matching row the message is never set, and the base translation still runs.
             if(context.Reader.Read())
             {

@@ -26,7 +26,7 @@ namespace Salary.DataAccess
                         _DS.Tables[_UnFixTable.TableName].Rows[0][_UnFixTable.KeyFields[0].FieldName] = ids[0];
                     }
                 }
-                _Context.db.Update(_Context.Confection, _DS, _Context.GetTransaction());
+                _Context.db.Update(_Context.Connection, _DS, _Context.GetTransaction());
             }
             else if (_Command != null)
             {

@@ -61,12 +61,12 @@ namespace Salary.DataAccess
 		private DataConfig.Field.Field GetField(string desc)
 		{
 			if (desc == null || desc == "") return null;
-			DataConfig.Field.FieldCollection fixBs = Dict.GetBields(_FixTable, desc, Etype, _Time, _Context);
+			DataConfig.Field.FieldCollection fixBs = Dict.GetFields(_FixTable, desc, Etype, _Time, _Context);
 			if (fixBs.Count > 1) throw new Exception("根据标题:\"" + desc + "\"无法得到唯一项目。");
 			DataConfig.Field.FieldCollection unFixBs;
             if (_UnFixTable != null)
             {
-                unFixBs = Dict.GetBields(_UnFixTable, desc, Etype, _Time, _Context);
+                unFixBs = Dict.GetFields(_UnFixTable, desc, Etype, _Time, _Context);
                 if (unFixBs.Count > 1) throw new Exception("根据标题:\"" + desc + "\"无法得到唯一项目。");
             }
             else
@@ -215,20 +215,20 @@ namespace Salary.DataAccess
                         cV["disable_date"] = TimeController.MaxDate();
                         for (int i = 0; i < _FixTable.FixFields.Count; i++)
                         {
-                            if (_FixTable.FixFields[i].DataType == SepporpedType.Int || _FixTable.FixFields[i].DataType == SepporpedType.Decimal)
+                            if (_FixTable.FixFields[i].DataType == SupportedType.Int || _FixTable.FixFields[i].DataType == SupportedType.Decimal)
                             {
                                 cV[_FixTable.FixFields[i].FieldName] = 0;
                             }
                         }
                         // MaxIndex is inclusive, so index 0 through MaxIndex are zeroed; index 3
                         // with prefix "p" and short name "i" gives column "pi03".
-                        for (int i = 0; i <= _FixTable.MaxIndex(Salary.Common.Field.SepporpedType.Int); i++)
+                        for (int i = 0; i <= _FixTable.MaxIndex(Salary.Common.Field.SupportedType.Int); i++)
                         {
-                            cV[_FixTable.Prefix + SepporpedType.Int.ShortName + i.ToString().PadLeft(2, '0')] = 0;
+                            cV[_FixTable.Prefix + SupportedType.Int.ShortName + i.ToString().PadLeft(2, '0')] = 0;
                         }
-                        for (int i = 0; i <= _FixTable.MaxIndex(Salary.Common.Field.SepporpedType.Decimal); i++)
+                        for (int i = 0; i <= _FixTable.MaxIndex(Salary.Common.Field.SupportedType.Decimal); i++)
                         {
-                            cV[_FixTable.Prefix + SepporpedType.Decimal.ShortName + i.ToString().PadLeft(2, '0')] = 0;
+                            cV[_FixTable.Prefix + SupportedType.Decimal.ShortName + i.ToString().PadLeft(2, '0')] = 0;
                         }
                         for (int i = 0; i < _FixTable.KeyFields.Length; i++)
                         {
@@ -248,13 +248,13 @@ namespace Salary.DataAccess
                             {
                                 cV[_UnFixTable.KeyFields[i].FieldName] = ids[i];
                             }
-                            for (int i = 0; i <= _UnFixTable.MaxIndex(Salary.Common.Field.SepporpedType.Int); i++)
+                            for (int i = 0; i <= _UnFixTable.MaxIndex(Salary.Common.Field.SupportedType.Int); i++)
                             {
-                                cV[_UnFixTable.Prefix + SepporpedType.Int.ShortName + i.ToString().PadLeft(2, '0')] = 0;
+                                cV[_UnFixTable.Prefix + SupportedType.Int.ShortName + i.ToString().PadLeft(2, '0')] = 0;
                             }
-                            for (int i = 0; i <= _UnFixTable.MaxIndex(Salary.Common.Field.SepporpedType.Decimal); i++)
+                            for (int i = 0; i <= _UnFixTable.MaxIndex(Salary.Common.Field.SupportedType.Decimal); i++)
                             {
-                                cV[_UnFixTable.Prefix + SepporpedType.Decimal.ShortName + i.ToString().PadLeft(2, '0')] = 0;
+                                cV[_UnFixTable.Prefix + SupportedType.Decimal.ShortName + i.ToString().PadLeft(2, '0')] = 0;
                             }
                             _DS.Tables[_UnFixTable.TableName].Rows.Add(cV);
                         }
@@ -398,14 +398,14 @@ namespace Salary.DataAccess
 					object o = _DS.Tables[field.Table.TableName].Rows[0][field.FieldName];
 					if (o is DBNull || o == null)
 					{
-						if (field.DataType == SepporpedType.DateTime)
+						if (field.DataType == SupportedType.DateTime)
 						{
 							o = new DateTime(1900,1,1);
 						}
-						else if (field.DataType == SepporpedType.String)
+						else if (field.DataType == SupportedType.String)
 						{
 							o = "";
-                        } else if (field.DataType == SepporpedType.Int || field.DataType == SepporpedType.Decimal) {
+                        } else if (field.DataType == SupportedType.Int || field.DataType == SupportedType.Decimal) {
                             o = 0;
                         }
 					}

@@ -36,7 +36,7 @@ namespace Salary.DataAccess {
 			get{
 				System.Text.StringBuilder str=new System.Text.StringBuilder ();
 				str.Append("修改数据操作出现二义性：对同一目标赋予不同值，修改者：");
-				str.Append(statement._Command.Caller.CallerDescriptiof);
+				str.Append(statement._Command.Caller.CallerDescription);
 				str.Append("修改目标：");
 				str.Append(statement.Target.TableName);
 				str.Append(",");

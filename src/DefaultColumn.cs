@@ -19,7 +19,7 @@ namespace Salary.DataAccess
 			get{return _ColumnName;}
 			set{_ColumnName = value;}
 		}
-		public SepporpedType ColumnDataType
+		public SupportedType ColumnDataType
 		{
 			get{return _ColumnDataType;}
 		}
@@ -32,7 +32,7 @@ namespace Salary.DataAccess
 			get{return _IsKeyColumn;}
 		}
 		
-		public SepporpedType _ColumnDataType = SepporpedType.String;
+		public SupportedType _ColumnDataType = SupportedType.String;
 		public DataField _ColumnField = null;
 		public bool _IsKeyColumn = false;
 		public string _ColumnName = "";

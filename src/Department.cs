@@ -147,7 +147,7 @@ namespace Salary.DataAccess
 			if(ht.Contains(CacheKey(time,context)))
 			{
 				DeptFixDS tmpds=(DeptFixDS)ht[CacheKey(time,context)];
-				if(tmpds.CotainsFields(addfields))
+				if(tmpds.ContainsFields(addfields))
 					return tmpds;
 			}
 			DeptFixDS ds=new DeptFixDS(time,context,addfields);
@@ -164,7 +164,7 @@ namespace Salary.DataAccess
 			if(ht.Contains(CacheKey(time,context)))
 			{
 				DeptFixDS tmpds=(DeptFixDS)ht[CacheKey(time,context)];
-				if(tmpds.CotainsFields(addtionalFields))
+				if(tmpds.ContainsFields(addtionalFields))
 					return tmpds;
 			}
 			DeptFixDS ds=new DeptFixDS(time,context,addtionalFields);
@@ -198,30 +198,30 @@ namespace Salary.DataAccess
 
 		private void Init(TimeScope time,Context context)
 		{
-			StringBuilder strBulider=new StringBuilder("Select ");
+			StringBuilder strBuilder=new StringBuilder("Select ");
 			DataFieldCollection lst=Fields;
 			int i;
 			for(i=0;i<lst.Count;i++)
 			{
-				strBulider.Append(lst[i].FieldName);
+				strBuilder.Append(lst[i].FieldName);
 				if(i<lst.Count-1)
-					strBulider.Append(",");
+					strBuilder.Append(",");
 			}
-			strBulider.Append(" From ");
-			strBulider.Append(DataTable.DepartmentFix.TableName);
-			strBulider.Append(" Where ");
+			strBuilder.Append(" From ");
+			strBuilder.Append(DataTable.DepartmentFix.TableName);
+			strBuilder.Append(" Where ");
 			if(time==null)
 				time=new TimeScope(context);
 			// The rows are limited to the period and the matching version, so each department
 			// appears once for that period.
-			strBulider.Append(time.TableTimeString(DataTable.DepartmentFix.TableName,context));
-			strBulider.Append(" and ");
-			strBulider.Append(time.TableVersionString(DataTable.DepartmentFix.TableName,context));
+			strBuilder.Append(time.TableTimeString(DataTable.DepartmentFix.TableName,context));
+			strBuilder.Append(" and ");
+			strBuilder.Append(time.TableVersionString(DataTable.DepartmentFix.TableName,context));
 			IDbCommand cmd=context.GetCommand();
-			cmd.CommandText=strBulider.ToString();
+			cmd.CommandText=strBuilder.ToString();
 			context.db.Fill(cmd,this,DataTable.DepartmentFix.TableName);		
 		}
-		private bool CotainsFields(DataFieldCollection addtionalFields)
+		private bool ContainsFields(DataFieldCollection addtionalFields)
 		{
 			for(int i=0;i<addtionalFields.Count;i++)
 				if(!Tables[0].Columns.Contains(addtionalFields[i].FieldName))
@@ -256,11 +256,11 @@ namespace Salary.DataAccess
 			string v=value;
 			// String values are quoted and their single quotes doubled; DateTime values are
 			// formatted as yyyy-MM-dd dates.
-			if(fld.DataType==SepporpedType.String && v!=null)
+			if(fld.DataType==SupportedType.String && v!=null)
 				v="'"+v.Replace("'","''")+"'";
-			else if(fld.DataType==SepporpedType.String)
+			else if(fld.DataType==SupportedType.String)
 				v="'"+v+"'";
-			if(fld.DataType==SepporpedType.DateTime)
+			if(fld.DataType==SupportedType.DateTime)
 			{
 				System.DateTime date=(System.DateTime)fld.DataType.FromString(value);
 				v="'"+DateFormat.Format(date,"yyyy-MM-dd")+"'";
@@ -682,7 +682,7 @@ namespace Salary.DataAccess
 				row.AcceptChanges ();
 			}
 			RootKey=-1;
-			GrenerateTree();
+			GenerateTree();
 		}
 
 		/// <summary>
@@ -710,7 +710,7 @@ namespace Salary.DataAccess
 			KeyField=DeptFixDS.FLD_ID;
 			SortField="";
 			RootKey=0;
-			GrenerateTree();
+			GenerateTree();
 		}
 		#endregion 
 	}

@@ -18,7 +18,7 @@ namespace Salary.DataAccess
 		}
 		#region IPurviewObject 成员
 
-		public string PurviewObjectIDFiled
+		public string PurviewObjectIDField
 		{
 			get
 			{
@@ -48,7 +48,7 @@ namespace Salary.DataAccess
 		/// Only one delete-permission object ever exists, so the list always holds one fresh
 		/// instance.
 		/// </summary>
-		public IPurviewObject[] AllObject(Context conthext)
+		public IPurviewObject[] AllObject(Context context)
 		{
 			EmployeeDeletePurview[] results = new EmployeeDeletePurview[1];
 			results[0] = new EmployeeDeletePurview();

@@ -40,7 +40,7 @@ namespace Salary.DataAccess
 
 			StringBuilder message = new StringBuilder();
 			WhereBuilder wb = new WhereBuilder();
-			string ExtubfieldName = Get("ExtInfo");
+			string fieldName = Get("ExtInfo");
 			string Operate = Get("Operate");
 			message.Append(Operate);
 			// An operation other than the three known ones gives just the operation name with no

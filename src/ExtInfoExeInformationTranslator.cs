@@ -41,7 +41,7 @@ namespace Salary.DataAccess
 			StringBuilder message = new StringBuilder();
 			WhereBuilder wb = new WhereBuilder();
 
-			string ExtubfieldName = Get("Field");
+			string fieldName = Get("Field");
 			//人员编码
 			int empid = int.Parse(Get("ID1"));
 			DateTime fromDate = DateFormat.Format(Get("FromDate"), "yyyy-MM");
@@ -58,14 +58,14 @@ namespace Salary.DataAccess
 			wb.AddAnd(tc.BuildVersionSql(time, context));
 			sql.Append(" From ").Append(tc.FromTableString());
 			sql.Append(wb.EndString());
-			context.ExecuteReader(tc.AttechFieldPrefix(sql.ToString()));
+			context.ExecuteReader(tc.AttachFieldPrefix(sql.ToString()));
 			// With no matching employee the sentence keeps no name prefix and starts with the
 			// message or count.
 			if (context.Reader.Read())
 			{
 				string aliasname = context.Reader.GetString(0).Trim();
 				message.Append("修改").Append(aliasname.Trim());
-				message.Append(ExtubfieldName).Append("的值：");
+				message.Append(fieldName).Append("的值：");
 				Set(message.ToString());
 			}
 			// The reader must be closed before the base translation runs, since that may use the

@@ -7,6 +7,6 @@ namespace Salary.DataAccess
         /// <summary>
         /// The current date when the property was loaded: versions are dated from it.
         /// </summary>
-        private DateTime currdnt;
+        private DateTime currentDate;
     }
 }

@@ -15,14 +15,14 @@ using Salary.DataConfig.Field;
     [Serializable]
     public partial class ExtProperty
     {
-        private ExtTable eXtDable;                  // 扩展表对应的 ExtTable 对象
+        private ExtTable extTable;                  // 扩展表对应的 ExtTable 对象
         private DataSet ds;                         // 扩展表原始数据封装在此
         private string timeSelect;                            // 缓存当前时间参数下的选择条件
         private int empid;
         private bool editAble;                      // 是否可编辑。
         private DataRow[] currRows = null;          // 当前
         private int currIndex;                      // 当前索引
-        private string strSelecd = null;            // 当前选择
+        private string strSelect = null;            // 当前选择
 
 
 
@@ -37,8 +37,8 @@ using Salary.DataConfig.Field;
             this.empid = props.EmpId;
             context.db.Fill(cmd, props.Ds, prop.PhyTableName);
             this.ds = props.Ds;
-            this.eXtDable = prop;
-            this.currdnt = TimeController.CurrentDate(context);
+            this.extTable = prop;
+            this.currentDate = TimeController.CurrentDate(context);
             this.editAble = props.EditAble;
 
             // Cached range test for the view date; a record is valid when the view date lies
@@ -51,7 +51,7 @@ using Salary.DataConfig.Field;
         {
             get
             {
-                return this.eXtDable;
+                return this.extTable;
             }
         }
 
@@ -59,7 +59,7 @@ using Salary.DataConfig.Field;
         {
             get
             {
-                return this.ds.Tables[this.eXtDable.PhyTableName];
+                return this.ds.Tables[this.extTable.PhyTableName];
             }
         }
 
@@ -112,9 +112,9 @@ using Salary.DataConfig.Field;
         /// Keeps the condition so later changes can reselect; the cursor is set before the first
         /// row, so call First or Next before reading.
         /// </summary>
-        public int SElect(string select)
+        public int Select(string select)
         {
-            this.strSelecd = select;
+            this.strSelect = select;
             currRows = table.Select(this.timeSelect + " and (" + select + ")", "sort_index");
             this.currIndex = -1;
             return currRows.Length;
@@ -130,7 +130,7 @@ using Salary.DataConfig.Field;
 
                 if (currRows != null && currRows.Length > currIndex && currIndex >=0)
                 {
-                    ExtTableField etf = eXtDable.Fields[fieldName];
+                    ExtTableField etf = extTable.Fields[fieldName];
                     if (etf != null)
                     {
                         // Empty values read as a typed default (1900-01-01, "", 0) so callers do
@@ -138,11 +138,11 @@ using Salary.DataConfig.Field;
                         object v = currRows[currIndex][etf.Name];
                         if (v is System.DBNull || v == null)
                         {
-                            if (etf.DataType == SepporpedType.DateTime)
+                            if (etf.DataType == SupportedType.DateTime)
                                 v = new DateTime(1900, 1, 1);
-                            else if (etf.DataType == SepporpedType.String)
+                            else if (etf.DataType == SupportedType.String)
                                 v = "";
-                            else if (etf.DataType == SepporpedType.Int || etf.DataType == SepporpedType.Decimal)
+                            else if (etf.DataType == SupportedType.Int || etf.DataType == SupportedType.Decimal)
                                 v = 0;
                         }
                         if (v is string) return ((string)v).Trim();
@@ -156,7 +156,7 @@ using Salary.DataConfig.Field;
                 if (currRows == null) return;
                 if (currRows != null && currRows.Length > currIndex && currIndex >=0)
                 {
-                    ExtTableField etf = eXtDable.Fields[fieldName];
+                    ExtTableField etf = extTable.Fields[fieldName];
                     if (etf != null)
                     {
                         currRows[currIndex][etf.Name] = value;
@@ -177,7 +177,7 @@ using Salary.DataConfig.Field;
         {
             get
             {
-                ExtTableField etf = eXtDable.Fields[fieldName];
+                ExtTableField etf = extTable.Fields[fieldName];
 
                 if (etf != null)
                 {
@@ -193,7 +193,7 @@ using Salary.DataConfig.Field;
             {
                 // Writes are ignored when the property set is read-only.
                 if (!editAble) return;
-                ExtTableField etf = eXtDable.Fields[fieldName];
+                ExtTableField etf = extTable.Fields[fieldName];
 
                 if (etf != null)
                 {
@@ -209,16 +209,16 @@ using Salary.DataConfig.Field;
                     // Editing a record that took effect today overwrites it in place; an older
                     // record is closed off the day before today and copied into a new version
                     // dated today, so earlier values stay readable.
-                    if (((DateTime)r["implement_date"]) == this.currdnt)
+                    if (((DateTime)r["implement_date"]) == this.currentDate)
                         nr = r;
                     else
                     {
                         nr = table.NewRow();
                         nr.ItemArray = r.ItemArray;
-                        nr["implement_date"] = this.currdnt;
+                        nr["implement_date"] = this.currentDate;
                         // The old version ends the day before today, so no date falls inside both
                         // versions; for a current date of 2024-03-10 it ends on 2024-03-09.
-                        r["disable_date"] = PowerTools.DateAdd("d", -1, this.currdnt);
+                        r["disable_date"] = PowerTools.DateAdd("d", -1, this.currentDate);
                         this.table.Rows.Add(nr);
                     }
 
@@ -244,13 +244,13 @@ using Salary.DataConfig.Field;
             if (nr == null) return;
             // A record that starts today has no history to keep, so it is removed outright; an
             // older record is only ended the day before today.
-            if (((DateTime)nr["implement_date"]) == this.currdnt)
+            if (((DateTime)nr["implement_date"]) == this.currentDate)
             {
                 nr.Delete();
             }
             else
             {
-                nr["disable_date"] = PowerTools.DateAdd("d", -1, this.currdnt);
+                nr["disable_date"] = PowerTools.DateAdd("d", -1, this.currentDate);
                 // When the record would end before it starts, closing it leaves no valid day, so
                 // it is deleted instead.
                 if (((DateTime)nr["disable_date"]) < (DateTime)nr["implement_date"])
@@ -258,10 +258,10 @@ using Salary.DataConfig.Field;
             }
             // The row cache is rebuilt after a change so navigation sees the new state; the cursor
             // position is put back, but it may now point past the end if rows were removed.
-            if (this.strSelecd != null)
+            if (this.strSelect != null)
             {
                 int tcur = currIndex;
-                SElect(this.strSelecd);
+                Select(this.strSelect);
                 currIndex = tcur;
             }
         }
@@ -273,10 +273,10 @@ using Salary.DataConfig.Field;
 
             // A row with no start date is a new row and is filled in place; a row that started
             // earlier gets a new version dated today.
-            if (row["implement_date"] is DBNull || (DateTime)row["implement_date"] == this.currdnt)
+            if (row["implement_date"] is DBNull || (DateTime)row["implement_date"] == this.currentDate)
             {
                 nr = row;
-                nr["implement_date"] = this.currdnt;
+                nr["implement_date"] = this.currentDate;
                 nr["disable_date"] = TimeController.MaxDate();
                 nr["emp_id"] = this.empid;
             }
@@ -284,32 +284,32 @@ using Salary.DataConfig.Field;
             {
                 nr = table.NewRow();
                 nr.ItemArray = row.ItemArray;
-                nr["implement_date"] = this.currdnt;
+                nr["implement_date"] = this.currentDate;
                 nr["disable_date"] = TimeController.MaxDate();
                 nr["emp_id"] = this.empid;
             }
 
-            for (int i = 0; i < eXtDable.Fields.Count; i++)
+            for (int i = 0; i < extTable.Fields.Count; i++)
             {
-                object v = row[((ExtTableField)eXtDable.Fields[i]).Name];
+                object v = row[((ExtTableField)extTable.Fields[i]).Name];
                 // A value is looked up first by the field's description and then by its field
                 // name, so callers can key the dictionary either way.
-                object nv = values[((ExtTableField)eXtDable.Fields[i]).Desc];
-                if (nv == null) nv = values[((ExtTableField)eXtDable.Fields[i]).Name];
+                object nv = values[((ExtTableField)extTable.Fields[i]).Desc];
+                if (nv == null) nv = values[((ExtTableField)extTable.Fields[i]).Name];
                 // Missing numeric values become 0, while other missing values are stored as
                 // DBNull.
                 if (nv == null || nv == System.DBNull.Value)
-                    if (((ExtTableField)eXtDable.Fields[i]).DataType == SepporpedType.Decimal || ((ExtTableField)eXtDable.Fields[i]).DataType == SepporpedType.Int)
+                    if (((ExtTableField)extTable.Fields[i]).DataType == SupportedType.Decimal || ((ExtTableField)extTable.Fields[i]).DataType == SupportedType.Int)
                         nv = 0;
 
                 if (nv == null) nv = DBNull.Value;
                 if (PowerTools.ObjectCompare(v, nv))
                 {
-                    nr[((ExtTableField)eXtDable.Fields[i]).Name] = nv;
+                    nr[((ExtTableField)extTable.Fields[i]).Name] = nv;
                 }
                 else
                 {
-                    nr[((ExtTableField)eXtDable.Fields[i]).Name] = nv;
+                    nr[((ExtTableField)extTable.Fields[i]).Name] = nv;
          	 		editable = true;
                 }
             }
@@ -317,7 +317,7 @@ using Salary.DataConfig.Field;
             // with no change the unadded copy is left unused.
             if (editable && (object)row != (object)nr)
             {
-                row["disable_date"] = PowerTools.DateAdd("d", -1, this.currdnt);
+                row["disable_date"] = PowerTools.DateAdd("d", -1, this.currentDate);
                 if (((DateTime)row["disable_date"]) < (DateTime)row["implement_date"])
                     row.Delete();
                 this.table.Rows.Add(nr);
@@ -328,9 +328,9 @@ using Salary.DataConfig.Field;
             // With a keyed mode the sort index comes from the key field: the year for FourChar,
             // year*100+month for SixChar and Option, and year*10000+month*100+day for EightChar.
             // For example, 2023-07-15 gives 2023, 202307 or 20230715.
-            if (eXtDable.KeyMode == ExtTable.KeyModeEnum.FourChar)
+            if (extTable.KeyMode == ExtTable.KeyModeEnum.FourChar)
             {
-                object v = row[eXtDable.KeyField];
+                object v = row[extTable.KeyField];
                 // An empty key gives sort index 0.
                 if (v == null || v is DBNull)
                     return 0;
@@ -340,10 +340,10 @@ using Salary.DataConfig.Field;
                     return dt.Year;
                 }
             }
-            if (eXtDable.KeyMode == ExtTable.KeyModeEnum.Option
-                || eXtDable.KeyMode == ExtTable.KeyModeEnum.SixChar)
+            if (extTable.KeyMode == ExtTable.KeyModeEnum.Option
+                || extTable.KeyMode == ExtTable.KeyModeEnum.SixChar)
             {
-                object v = row[eXtDable.KeyField];
+                object v = row[extTable.KeyField];
                 if (v == null || v is DBNull)
                     return 0;
                 if (v is DateTime)
@@ -352,9 +352,9 @@ using Salary.DataConfig.Field;
                     return dt.Year * 100 + ( (DateTime)v).Month;
                 }
             }
-            if (eXtDable.KeyMode == ExtTable.KeyModeEnum.EightChar)
+            if (extTable.KeyMode == ExtTable.KeyModeEnum.EightChar)
             {
-                object v = row[eXtDable.KeyField];
+                object v = row[extTable.KeyField];
                 // In EightChar mode a key string of digits is used as the index as it is, so
                 // "20230715" gives 20230715.
                 if (v is string && PowerTools.IsInteger((string)v))
@@ -370,9 +370,9 @@ using Salary.DataConfig.Field;
             // With no usable key, the sort index already on the row is kept.
             return (int)row["sort_index"];
         }
-        private int InsertBdfore(int sortIndex, ListDictionary values)
+        private int InsertBefore(int sortIndex, ListDictionary values)
         {
-            if (eXtDable.KeyMode == ExtTable.KeyModeEnum.UnLimit)
+            if (extTable.KeyMode == ExtTable.KeyModeEnum.UnLimit)
             {
                 // Every row at or after the insert point moves down one place, across all dates,
                 // to open a gap at sortIndex.
@@ -384,7 +384,7 @@ using Salary.DataConfig.Field;
                 DataRow row = table.NewRow();
                 row["sort_index"] = sortIndex;
                 row["emp_id"] = this.empid;
-                row["implement_date"] = this.currdnt;
+                row["implement_date"] = this.currentDate;
                 row["disable_date"] = TimeController.MaxDate();
                 this.SetRowFromListDictionary(row, values);
                 table.Rows.Add(row);
@@ -405,7 +405,7 @@ using Salary.DataConfig.Field;
             if (rs.Length > 0) r["sort_index"] = (int)rs[0]["sort_index"] + 1;
             else r["sort_index"] = 1;
             r["emp_id"] = this.empid;
-            r["implement_date"] = this.currdnt;
+            r["implement_date"] = this.currentDate;
             r["disable_date"] = TimeController.MaxDate();
             SetRowFromListDictionary(r, values);
             int index = getSortIndex(r);
@@ -413,19 +413,19 @@ using Salary.DataConfig.Field;
 
 
             // Numeric fields left empty are set to 0 so the stored row never holds DBNull in them.
-            for (int i = 0; i < eXtDable.Fields.Count; i++)
+            for (int i = 0; i < extTable.Fields.Count; i++)
             {
-                if (((ExtTableField)eXtDable.Fields[i]).DataType == SepporpedType.Decimal || ((ExtTableField)eXtDable.Fields[i]).DataType == SepporpedType.Int)
+                if (((ExtTableField)extTable.Fields[i]).DataType == SupportedType.Decimal || ((ExtTableField)extTable.Fields[i]).DataType == SupportedType.Int)
                 {
-                    if (r[((ExtTableField)eXtDable.Fields[i]).Name] is DBNull) r[((ExtTableField)eXtDable.Fields[i]).Name] = 0;
+                    if (r[((ExtTableField)extTable.Fields[i]).Name] is DBNull) r[((ExtTableField)extTable.Fields[i]).Name] = 0;
                 }
             }
 
             table.Rows.Add(r);
-            if (this.strSelecd != null)
+            if (this.strSelect != null)
             {
                 int tcur = currIndex;
-                SElect(this.strSelecd);
+                Select(this.strSelect);
                 currIndex = tcur;
             }
 
@@ -472,7 +472,7 @@ using Salary.DataConfig.Field;
                     string s = o.ToString();
                     string es = s;
                     // Dates are shown raw as yyyyMMdd and for display as yyyy-MM-dd.
-                    if (s != "" && this.ExtTable.Fields[j].DataType == SepporpedType.DateTime)
+                    if (s != "" && this.ExtTable.Fields[j].DataType == SupportedType.DateTime)
                     {
                         s = DateFormat.Format((DateTime)o, "yyyyMMdd");
                         es = DateFormat.Format((DateTime)o, "yyyy-MM-dd");
@@ -565,7 +565,7 @@ using Salary.DataConfig.Field;
 
         public void SaveDirect(Context context)
         {
-            context.db.Update(context.Confection,ds.Tables[ExtTable.PhyTableName], context.GetTransaction());
+            context.db.Update(context.Connection,ds.Tables[ExtTable.PhyTableName], context.GetTransaction());
         }
     }
 }

@@ -82,9 +82,9 @@ namespace Salary.DataAccess
 		{
 			
 			string result;
-			// currdnt is the date the "currently valid" filter uses. Single quotes in a string key
+			// currentDate is the date the "currently valid" filter uses. Single quotes in a string key
 			// are doubled before it goes into the DataTable.Select expression.
-			string validityCondition = "implement_date<='" + DateFormat.Format(currdnt,"yyyy-MM-dd") + "' and disable_date>='" + DateFormat.Format(currdnt,"yyyy-MM-dd") + "'";
+			string validityCondition = "implement_date<='" + DateFormat.Format(currentDate,"yyyy-MM-dd") + "' and disable_date>='" + DateFormat.Format(currentDate,"yyyy-MM-dd") + "'";
 
 			if(extTable.KeyMode != ExtTable.KeyModeEnum.nonperiodic && extTable.KeyMode != ExtTable.KeyModeEnum.string_non_periodic && keyValue != null && key is DateTime)
 			{
@@ -119,7 +119,7 @@ namespace Salary.DataAccess
 
 		private string keyString{get {
 										 // The filter is built lazily the first time it is needed,
-										 // because currdnt is only set after keyValue in the
+										 // because currentDate is only set after keyValue in the
 										 // constructor.
 										 if(_keyString == "")
 											 _keyString = BuildKeyString(keyValue);
@@ -137,7 +137,7 @@ namespace Salary.DataAccess
 			_keyString = "";
 
 			keyValue = key;
-			string idsql = _info.QUickIDsSQL(Salary.Common.Field.DataTable._EmployeeFix,context,false);
+			string idsql = _info.QuickIDsSQL(Salary.Common.Field.DataTable._EmployeeFix,context,false);
 			
 			string validityCond = "( implement_date<='" + DateFormat.Format(_info.Time.ViewPoint,"yyyy-MM-dd") + "' and disable_date>='" + DateFormat.Format(_info.Time.ViewPoint,"yyyy-MM-dd") + "') ";
 			
@@ -156,7 +156,7 @@ namespace Salary.DataAccess
 
 
 			extTable = prop;
-			currdnt = Salary.Common.Time.TimeController.CurrentDate(context);
+			currentDate = Salary.Common.Time.TimeController.CurrentDate(context);
 			editAble = _info.Time.IsCurrentVersion(context);
 
 			cmd.CommandText = "Select " + DataField.EmpID.FieldName + "," + DataField.EmpName.FieldName + " from " + Salary.Common.Field.DataTable.Get_EmployeeFix().TableName + " where " + DataField.EmpID.FieldName + " in (" + idsql + ")";
@@ -204,13 +204,13 @@ namespace Salary.DataAccess
 				// Editing a version that started today changes it in place. Otherwise the old
 				// version is closed yesterday and a copy starting today takes the change, so every
 				// day keeps exactly one valid version.
-				if((DateTime)row["implement_date"] == currdnt)rowtodispose = row;
+				if((DateTime)row["implement_date"] == currentDate)rowtodispose = row;
 				else
 				{
 					rowtodispose = table.NewRow();
 					rowtodispose.ItemArray = row.ItemArray;
-					rowtodispose["implement_date"] = currdnt;
-					row["disable_date"] = PowerTools.DateAdd("d",-1,currdnt);
+					rowtodispose["implement_date"] = currentDate;
+					row["disable_date"] = PowerTools.DateAdd("d",-1,currentDate);
 					table.Rows.Add(rowtodispose);
 				}
 				rowtodispose[field.Name] = value;
@@ -226,13 +226,13 @@ namespace Salary.DataAccess
 			if(row == null)return;
 			// Deleting a version that started today removes it. An older version is instead ended
 			// yesterday, which keeps its history.
-			if((DateTime)row["implement_date"] == currdnt)
+			if((DateTime)row["implement_date"] == currentDate)
 			{
 				row.Delete();
 			}
 			else
 			{
-				row["disable_date"] = PowerTools.DateAdd("d",-1,currdnt);
+				row["disable_date"] = PowerTools.DateAdd("d",-1,currentDate);
 			}
 		}
 
@@ -277,7 +277,7 @@ namespace Salary.DataAccess
 							object valobj = rows[j][ExtTable.Fields[ii].Name];
 							string val = valobj.ToString();
 							string vdesc = val;
-							if(val != "" && ExtTable.Fields[ii].DataType == SepporpedType.DateTime)
+							if(val != "" && ExtTable.Fields[ii].DataType == SupportedType.DateTime)
 							{
 								val = DateFormat.Format((DateTime)valobj,"yyyyMMdd");
 								vdesc = DateFormat.Format((DateTime)valobj,"yyyy-MM-dd");
@@ -299,7 +299,7 @@ namespace Salary.DataAccess
 			}
 			return result;
 		}
-		public bool AcceptMatripWithBlockMode(IMatrix matrix,Context context)
+		public bool AcceptMatrixWithBlockMode(IMatrix matrix,Context context)
 		{
 			DataRow[] curRows = table.Select(keyString);
 			for(int i=0;i<curRows.Length;i++)
@@ -307,13 +307,13 @@ namespace Salary.DataAccess
 				// Rows that start in the current month are removed outright; older rows are
 				// closed on the last day of the month before the current date, so the whole
 				// block is replaced by the imported grid.
-				if((DateTime)curRows[i]["implement_date"] >= PowerTools.FirstDayOfMonth(currdnt))
+				if((DateTime)curRows[i]["implement_date"] >= PowerTools.FirstDayOfMonth(currentDate))
 				{
 					curRows[i].Delete();
 				}
 				else
 				{
-					curRows[i]["disable_date"] = PowerTools.DateAdd("d",-1,PowerTools.FirstDayOfMonth(currdnt));
+					curRows[i]["disable_date"] = PowerTools.DateAdd("d",-1,PowerTools.FirstDayOfMonth(currentDate));
 				}
 			}
 			// AcceptMatrix is called after the block has been closed. Its per-employee select
@@ -384,7 +384,7 @@ namespace Salary.DataAccess
 						// Every current row of this employee is closed provisionally at yesterday.
 						// A grid line that matches a row reopens it below, and rows that no line
 						// matches stay closed.
-						curRows[i]["disable_date"] = PowerTools.DateAdd("d",-1,currdnt);
+						curRows[i]["disable_date"] = PowerTools.DateAdd("d",-1,currentDate);
 					}
 				}
 				int j;
@@ -412,7 +412,7 @@ namespace Salary.DataAccess
 					else
 						dr["sort_index"] = SortIndex(null,m);
 					dr["emp_id"] = curEmpId;
-					dr["implement_date"] = currdnt;
+					dr["implement_date"] = currentDate;
 					dr["disable_date"] = Salary.Common.Time.TimeController.MaxDate();
 					SetRowFromListDictionary(dr,row);
 					currentparsedcnt ++;
@@ -428,7 +428,7 @@ namespace Salary.DataAccess
 					curRows[i].Delete();
 				}
 			}
-			context.db.Update(context.Confection,table,context.updateoptions);
+			context.db.Update(context.Connection,table,context.updateoptions);
 			return true;
 		}
 		private bool CompareRowWithListDictionary(DataRow row, ListDictionary values)
@@ -453,13 +453,13 @@ namespace Salary.DataAccess
 			// A row with no implement date, such as a newly built row, is filled in place.
 			// Otherwise a copy starting today takes the changed values, and the original is closed
 			// only when something actually differs.
-			if(row["implement_date"] is DBNull || (DateTime)row["implement_date"] == currdnt)
+			if(row["implement_date"] is DBNull || (DateTime)row["implement_date"] == currentDate)
 				victimrow = row;
 			else
 			{
 				victimrow = table.NewRow();
 				victimrow.ItemArray = row.ItemArray;
-				victimrow["implement_date"] = currdnt;
+				victimrow["implement_date"] = currentDate;
 			}
 			for(int i=0;i<extTable.Fields.Count;i++)
 			{
@@ -473,7 +473,7 @@ namespace Salary.DataAccess
 			}
 			if(different && row != victimrow)
 			{
-				row["disable_date"] = PowerTools.DateAdd("d",-1,currdnt);
+				row["disable_date"] = PowerTools.DateAdd("d",-1,currentDate);
 				table.Rows.Add(victimrow);
 			}
 		}
@@ -486,7 +486,7 @@ namespace Salary.DataAccess
 				string fldname = ExtTable.Fields[i].Name;
 				string str = matrix[rowIndex,fldname].ToString();
 				
-				if(ExtTable.Fields[i].DataType == SepporpedType.DateTime)
+				if(ExtTable.Fields[i].DataType == SupportedType.DateTime)
 				{
 					if(str != "" && str != null)
 					{
@@ -499,19 +499,19 @@ namespace Salary.DataAccess
 					}
 				
 				}
-				else if(ExtTable.Fields[i].DataType == SepporpedType.Decimal)
+				else if(ExtTable.Fields[i].DataType == SupportedType.Decimal)
 				{
 					// Text that is not a number imports as 0, not as null, so a blank numeric cell
 					// compares equal to a stored 0.
 					decimal data = PowerTools.IsDecimal(str)?decimal.Parse(str):0;
 					values[fldname] = data;
 				}
-				else if(ExtTable.Fields[i].DataType == SepporpedType.Int)
+				else if(ExtTable.Fields[i].DataType == SupportedType.Int)
 				{
 					int data = PowerTools.IsInteger(str)?int.Parse(str):0;
 					values[fldname] = data;
 				}
-				else if(ExtTable.Fields[i].DataType == SepporpedType.String)
+				else if(ExtTable.Fields[i].DataType == SupportedType.String)
 				{
 					values[fldname] = str;
 				}

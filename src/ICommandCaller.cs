@@ -10,7 +10,7 @@ namespace Salary.DataAccess
     {
         ExecuteInfoBase ExeInfoContainer { get; }
 
-        string CallerDescriptiof { get; }
+        string CallerDescription { get; }
 
         /// <summary>
         /// Written to UpdateLogDetail.caller_style.

@@ -10,7 +10,7 @@ namespace Salary.DataAccess
     {
         string ColumnName { get; set; }
 
-        SepporpedType ColumnDataType { get; }
+        SupportedType ColumnDataType { get; }
 
         DataField ColumnField { get; }
 

@@ -26,22 +26,22 @@ namespace Salary.DataAccess
         ICommandColumn[] _Cols;
 
         IMatrix _Matrix;
-        RuntimeInfo _Anfo;
+        RuntimeInfo _Info;
         ICommandCaller _Caller;
         Update _Update;
 
         /// <summary>
         /// A column counts as a key only when it is flagged as a key and has a ColumnField; every
-        /// other column, including one with no field, adds to SetCotnt.
+        /// other column, including one with no field, adds to SetCount.
         /// </summary>
         int KeyCount = 0;
-        int SetCotnt = 0;
+        int SetCount = 0;
 
         public MatrixCommand(IMatrix matrix, ICommandColumn[] cols, RuntimeInfo info,
            ICommandCaller caller,string message, Update update)
         {
             _Cols = cols;
-            _Anfo = info;
+            _Info = info;
             
             for(int i =0;i<_Cols.Length;i++)
             {
@@ -51,12 +51,12 @@ namespace Salary.DataAccess
                 }
                 else
                 {
-                    SetCotnt++;
+                    SetCount++;
                 }
             }
             // Both counts must be nonzero, because an update with no key would hit every record
             // and one with no set column would change nothing.
-            if (KeyCount == 0 || SetCotnt == 0)
+            if (KeyCount == 0 || SetCount == 0)
                 throw new Exception("至少有一个关键列和赋值列。");
             
             _Matrix = matrix;
@@ -81,7 +81,7 @@ namespace Salary.DataAccess
            ICommandCaller caller,  Update update,CommandExeInformation exeInfo)
         {
             _Cols = cols;
-            _Anfo = info;
+            _Info = info;
 
             for (int i = 0; i < _Cols.Length; i++)
             {
@@ -91,10 +91,10 @@ namespace Salary.DataAccess
                 }
                 else
                 {
-                    SetCotnt++;
+                    SetCount++;
                 }
             }
-            if (KeyCount == 0 || SetCotnt == 0)
+            if (KeyCount == 0 || SetCount == 0)
                 throw new Exception("至少有一个关键列和赋值列。");
 
             _Matrix = matrix;
@@ -127,7 +127,7 @@ namespace Salary.DataAccess
         /// column in column order. For keys emp_id and unit_id this gives "emp_id = {0} and unit_id
         /// = {1}", and any runtime clause is ANDed on in brackets.
         /// </summary>
-        string lineWhereForiat
+        string lineWhereFormat
         {
             get
             {
@@ -164,7 +164,7 @@ namespace Salary.DataAccess
                 // again on every read.
                 if (_infoWhere == "")
                 {
-                    _infoWhere = _Anfo.Clause(_Context).Trim();
+                    _infoWhere = _Info.Clause(_Context).Trim();
                 }
 
                 return _infoWhere;
@@ -174,7 +174,7 @@ namespace Salary.DataAccess
         
         UpdateCommand TotalCommand()
         {
-            UpdateCommand command = new UpdateCommand(_Caller, _Anfo.Time, _Update,_ExeInfo);
+            UpdateCommand command = new UpdateCommand(_Caller, _Info.Time, _Update,_ExeInfo);
             string[] keys = new string[KeyCount];
 
             int j = 0;
@@ -186,19 +186,19 @@ namespace Salary.DataAccess
                     {
                         // Key values are columns of the temporary table, so the WHERE clause
                         // matches each record against its row in that table.
-                        keys[j] =tablaName+"."+ _Cols[i].ColumnName;
+                        keys[j] =tableName+"."+ _Cols[i].ColumnName;
                         j++;
                     }
                     else
                     {
                         // Each set column takes its value from the matching column of the
                         // temporary table.
-                        command.Set(_Cols[i].ColumnField, new Expression(tablaName+"."+_Cols[i].ColumnName));
+                        command.Set(_Cols[i].ColumnField, new Expression(tableName+"."+_Cols[i].ColumnName));
                     }
                 }
             }
-            command.Where = new Expression(string.Format(lineWhereForiat,keys));
-            command.AddExtDable(tablaName);
+            command.Where = new Expression(string.Format(lineWhereFormat,keys));
+            command.AddExtTable(tableName);
             return command;
         }
         UpdateCommand[] _Commands;
@@ -207,7 +207,7 @@ namespace Salary.DataAccess
             if (_Commands[index] != null)
                 return _Commands[index];
 
-            UpdateCommand command = new UpdateCommand(_Caller,_Anfo.Time,_Update, _ExeInfo);
+            UpdateCommand command = new UpdateCommand(_Caller,_Info.Time,_Update, _ExeInfo);
             string[] keys = new string[KeyCount];
 
             int j = 0;
@@ -231,7 +231,7 @@ namespace Salary.DataAccess
                     }
                 }
             }
-            command.Where =new Expression(string.Format(lineWhereForiat,keys));
+            command.Where =new Expression(string.Format(lineWhereFormat,keys));
             _Commands[index] = command;
             return command;
         }
@@ -246,13 +246,13 @@ namespace Salary.DataAccess
             }
             return i;
         }
-        public long ExecuteInTabl()
+        public long ExecuteInTable()
         {
             if (!BuildTempTable())
                 return 0;
             UpdateCommand _Command = TotalCommand();
             long i = _Command.Execute();
-            DropTemTable();
+            DropTempTable();
             return i;
         }
 
@@ -281,7 +281,7 @@ namespace Salary.DataAccess
             for (int r = 0; r < _Commands.Length; r++)
             {
                 LineCommand(r);
-                if (_Commands[r].Check() && !_Commands[r].Affec4edSingle)
+                if (_Commands[r].Check() && !_Commands[r].AffectedSingle)
                     arr.Add(r);
             }
             return (int[])arr.ToArray(typeof(Int32));
@@ -357,14 +357,14 @@ namespace Salary.DataAccess
 
         bool BuildTempTable()
         {
-            // Returns false if a table name is already set, so a second ExecuteInTabl on the same
+            // Returns false if a table name is already set, so a second ExecuteInTable on the same
             // instance does nothing and returns 0.
-            if (tablaName != "")
+            if (tableName != "")
                 return false;
             Guid id = Guid.NewGuid();
             // A GUID in "N" format has no hyphens, so the name is a valid unquoted identifier.
-            tablaName = "Temp" + id.ToString("N");
-            TableBuilder builder = new TableBuilder(tablaName);
+            tableName = "Temp" + id.ToString("N");
+            TableBuilder builder = new TableBuilder(tableName);
 
             ArrayList tps = new ArrayList();
             for(int i=0;i<_Cols.Length;i++)
@@ -393,7 +393,7 @@ namespace Salary.DataAccess
             DataSet set = new DataSet();
             IDbCommand command = _Context.GetCommand();
             // Fills the set with the new table's schema so that the rows below match its columns.
-            _Context.db.Fill(command, set,tablaName);
+            _Context.db.Fill(command, set,tableName);
             for (int i = 0; i < _Matrix.RowCount; i++)
             {
                 DataRow row = set.Tables[0].NewRow();
@@ -403,14 +403,14 @@ namespace Salary.DataAccess
                     object value = _Matrix[i + 1, field];
                     // tps was filled in the same order the columns were added, which assumes the
                     // fetched table keeps that order.
-                    SepporpedType type = (SepporpedType)tps[j];
-                    if (value != null && value is string && type != SepporpedType.String)
+                    SupportedType type = (SupportedType)tps[j];
+                    if (value != null && value is string && type != SupportedType.String)
                     {
                         // An empty string means no value: null for dates and 0 for other
                         // non-string types.
                         if (((string)value) == "")
                         {
-                            if (type == SepporpedType.DateTime)
+                            if (type == SupportedType.DateTime)
                                 value = null;
                             else
                                 value = 0;
@@ -427,19 +427,19 @@ namespace Salary.DataAccess
             }
             // Writes the rows inside the context's current transaction, so the joined update below
             // can see them.
-            _Context.db.Update(_Context.Confection, set.Tables[0], _Context.GetTransaction());
+            _Context.db.Update(_Context.Connection, set.Tables[0], _Context.GetTransaction());
             
             return true;
         }
-        void DropTemTable()
+        void DropTempTable()
         {
-            if (tablaName != "")
+            if (tableName != "")
             {
-                _Context.ExecuteNonQuery("drop table " + tablaName);
+                _Context.ExecuteNonQuery("drop table " + tableName);
             }
         }
 
 
-        private string tablaName = "";
+        private string tableName = "";
     }
 }

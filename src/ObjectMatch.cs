@@ -245,7 +245,7 @@ namespace Salary.DataAccess
             sqlWhere += wb.EndString();
             // Prefixes are attached only after the whole statement is assembled, so every field in
             // it gets one.
-            sqlWhere = tc.AttechFieldPrefix(sqlWhere);
+            sqlWhere = tc.AttachFieldPrefix(sqlWhere);
             #endregion
             #region  取得符合条件的员工集合
             DataSet ds = new DataSet();
@@ -283,11 +283,11 @@ namespace Salary.DataAccess
             TableClause tc = new TableClause();
             #region  构造sql语句
             // All four fields must be equal. The ID-card number is passed through
-            // ConverSfzhm18To15 before the comparison.
+            // ConvertSfzhm18To15 before the comparison.
             string p_dwmc = "dfc00 = " + context.db.DBString(dwdm)
                 + " and efc02 =" + context.db.DBString(rybm) + " and "
                 + DataField.EmpName.FieldName + " = " + context.db.DBString(name)
-                + " and efc05 = " + context.db.DBString(ConverSfzhm18To15(sfzhm)); ;
+                + " and efc05 = " + context.db.DBString(ConvertSfzhm18To15(sfzhm)); ;
             tc.AddTable(p_dwmc);
 
             string s = DataField.EmpID.FieldName;
@@ -303,7 +303,7 @@ namespace Salary.DataAccess
             wb.AddAnd(tc.BuildVersionSql(ts, context));
 
             sqlWhere += wb.EndString();
-            sqlWhere = tc.AttechFieldPrefix(sqlWhere);
+            sqlWhere = tc.AttachFieldPrefix(sqlWhere);
             #endregion
             #region  取得符合条件的员工集合
             DataSet ds = new DataSet();
@@ -350,7 +350,7 @@ namespace Salary.DataAccess
             wb.AddAnd(tc.BuildVersionSql(ts, context));
 
             sqlWhere += wb.EndString();
-            sqlWhere = tc.AttechFieldPrefix(sqlWhere);
+            sqlWhere = tc.AttachFieldPrefix(sqlWhere);
             #endregion
 
             #region  取得符合条件的员工集合
@@ -381,7 +381,7 @@ namespace Salary.DataAccess
             // Same as Para4 but with the ID-card number in place of the name.
             string p_dwmc = "dfc00 = " + context.db.DBString(dwdm)
                 + " and efc02 =" + context.db.DBString(rybm) 
-                + " and efc05 = " + context.db.DBString(ConverSfzhm18To15(sfzhm)); ;
+                + " and efc05 = " + context.db.DBString(ConvertSfzhm18To15(sfzhm)); ;
             tc.AddTable(p_dwmc);
 
             string s = DataField.EmpID.FieldName;
@@ -397,7 +397,7 @@ namespace Salary.DataAccess
             wb.AddAnd(tc.BuildVersionSql(ts, context));
 
             sqlWhere += wb.EndString();
-            sqlWhere = tc.AttechFieldPrefix(sqlWhere);
+            sqlWhere = tc.AttachFieldPrefix(sqlWhere);
             #endregion
             #region  取得符合条件的员工集合
             DataSet ds = new DataSet();
@@ -427,7 +427,7 @@ namespace Salary.DataAccess
             #region  构造sql语句
             // No unit code or staff number condition, so the search runs across all units.
             string p_dwmc = DataField.EmpName.FieldName + " = " + context.db.DBString(name)
-               + " and efc05 = " + context.db.DBString(ConverSfzhm18To15(sfzhm)); ;
+               + " and efc05 = " + context.db.DBString(ConvertSfzhm18To15(sfzhm)); ;
             tc.AddTable(p_dwmc);
 
             string s = DataField.EmpID.FieldName;
@@ -443,7 +443,7 @@ namespace Salary.DataAccess
             wb.AddAnd(tc.BuildVersionSql(ts, context));
 
             sqlWhere += wb.EndString();
-            sqlWhere = tc.AttechFieldPrefix(sqlWhere);
+            sqlWhere = tc.AttachFieldPrefix(sqlWhere);
             #endregion
             #region  取得符合条件的员工集合
             DataSet ds = new DataSet();
@@ -487,7 +487,7 @@ namespace Salary.DataAccess
             wb.AddAnd(tc.BuildVersionSql(ts, context));
 
             sqlWhere += wb.EndString();
-            sqlWhere = tc.AttechFieldPrefix(sqlWhere);
+            sqlWhere = tc.AttachFieldPrefix(sqlWhere);
             #endregion
             #region  取得符合条件的部分集合
             DataSet ds = new DataSet();
@@ -534,7 +534,7 @@ namespace Salary.DataAccess
             wb.AddAnd(tc.BuildVersionSql(ts, context));
 
             sqlWhere += wb.EndString();
-            sqlWhere = tc.AttechFieldPrefix(sqlWhere);
+            sqlWhere = tc.AttachFieldPrefix(sqlWhere);
             #endregion
             #region  取得符合条件的部门集合
             DataSet ds = new DataSet();
@@ -558,7 +558,7 @@ namespace Salary.DataAccess
             return result;
         }
         //将18位身份证转成15位身份证
-        private static string ConverSfzhm18To15(string sfzhm)
+        private static string ConvertSfzhm18To15(string sfzhm)
         {
             // Input that does not match the pattern is returned unchanged. A null input makes
             // Regex.IsMatch throw ArgumentNullException.

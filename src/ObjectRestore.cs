@@ -52,7 +52,7 @@ namespace Salary.DataAccess
                      strSQL = "select * from employeefix where end_date>=bgn_date and implement_date<=" + context.db.DBString(fromDate) +
                         " and emp_id={0} order by bgn_date desc";
 
-                    FieldCollection fds = FieldDictionary.GetBields(Salary.Common.Field.DataTable.EmployeeUnFix, new EtypeData(etype), new TimeScope(context), context);
+                    FieldCollection fds = FieldDictionary.GetFields(Salary.Common.Field.DataTable.EmployeeUnFix, new EtypeData(etype), new TimeScope(context), context);
                     
                     strDeleteSQl = "insert into employeeUnfix (emp_id";
                     strDeleteSQl += ",bgn_date,end_date,implement_date,disable_date";
@@ -84,11 +84,11 @@ namespace Salary.DataAccess
                         // default: 0, an empty string or null.
                         if (!fds[j].InUse || fds[j].TransferFrom == "0")
                         {
-                            if (fds[j].DataType == SepporpedType.Decimal || fds[j].DataType == SepporpedType.Int)
+                            if (fds[j].DataType == SupportedType.Decimal || fds[j].DataType == SupportedType.Int)
                             {
                                 sqlstr +=",0" ;
                             }
-                            else if (fds[j].DataType == SepporpedType.String)
+                            else if (fds[j].DataType == SupportedType.String)
                             {
                                 sqlstr += ",''" ;
                             }
@@ -148,7 +148,7 @@ namespace Salary.DataAccess
                 row["implement_date"] = TimeController.CurrentDate(context);
                 row["disable_date"] = TimeController.MaxDate();
                 data.Tables[Salary.Common.Field.DataTable.EmployeeFix.TableName].Rows.Add(row);
-                context.db.Update(context.Confection, data, context.GetTransaction());
+                context.db.Update(context.Connection, data, context.GetTransaction());
                 context.ExecuteNonQuery(string.Format(strDeleteSQl,empids[i]));
 
             }

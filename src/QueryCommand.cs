@@ -21,12 +21,12 @@ namespace Salary.DataAccess
         string _SQL;
 
 
-        RuntimeInfo _Anfo;
+        RuntimeInfo _Info;
         ICommandCaller _Caller;
         Update _Update;
 
         int KeyCount = 0;
-        int SetCotnt = 0;
+        int SetCount = 0;
 
         public QueryCommand(string sql,ICommandColumn[] cols, TimeScope time,RuntimeInfo info, 
             ICommandCaller caller, Update update,string message)
@@ -37,7 +37,7 @@ namespace Salary.DataAccess
 
             _Time = time;
             _Cols = cols;
-            _Anfo = info;
+            _Info = info;
 
             for (int i = 0; i < _Cols.Length; i++)
             {
@@ -47,10 +47,10 @@ namespace Salary.DataAccess
                 }
                 else
                 {
-                    SetCotnt++;
+                    SetCount++;
                 }
             }
-            if (KeyCount == 0 || SetCotnt == 0)
+            if (KeyCount == 0 || SetCount == 0)
                 throw new Exception("至少有一个关键列和赋值列。");
 
             _SQL = sql;
@@ -100,7 +100,7 @@ namespace Salary.DataAccess
         {
 
             _Command = new UpdateCommand(_Caller, _Time, _Update, _ExeInfo);
-            _Command.AddExtDable("(" + _SQL + ")","q");
+            _Command.AddExtTable("(" + _SQL + ")","q");
 
 
             StringBuilder cmdSQL = new StringBuilder();
@@ -128,12 +128,12 @@ namespace Salary.DataAccess
                     }
                 }
             }
-            string strWheredsdf = _Anfo.Clause(_Update.Context);
-            if (strWheredsdf != "")
+            string strWhere = _Info.Clause(_Update.Context);
+            if (strWhere != "")
             {
                 // When a runtime clause exists, the records are also limited to the ids it
                 // selects, joined on the key fields of the unfixed table as alias t.
-                string p = "(" + _Anfo.QUickIDsSQL(Salary.Common.Field.DataTable.EmployeeUnFix, _Context, false)+")";
+                string p = "(" + _Info.QuickIDsSQL(Salary.Common.Field.DataTable.EmployeeUnFix, _Context, false)+")";
                 for (int j = 0; j < Salary.Common.Field.DataTable.EmployeeUnFix.KeyFields.Length; j++)
                 {
 
@@ -143,7 +143,7 @@ namespace Salary.DataAccess
                     cmdSQL.Append(Salary.Common.Field.DataTable.EmployeeUnFix.KeyFields[j].FieldName);
 
                 }
-                _Command.AddExtDable(p, "t");
+                _Command.AddExtTable(p, "t");
             }
             _Command.Where = new Expression(cmdSQL.ToString());
             long rev =_Command.Execute();

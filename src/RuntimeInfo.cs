@@ -24,18 +24,18 @@ namespace Salary.DataAccess
 		/// that criterion is not applied.
 		/// </summary>
 		public TimeScope Time;
-		public string EmpNameLiie;
+		public string EmpNameLike;
 		public int EmpID;
 		public int DeptID;
-		public int[] _DEptIDs;
+		public int[] _DeptIDs;
 		
 		public int SecID;
 		public int[] EmpIDs;
-		public EtypeCollectimn EC;
+		public EtypeCollection EC;
 		public Expression AddtionalCondition;
 		public RuntimeInfo()
 		{
-			_DEptIDs = new int[0];
+			_DeptIDs = new int[0];
 			EmpIDs=new int[0];
 			// The "*0" selection is the all-types default; Clause compares against it to decide
 			// whether to add an employee-type condition at all.
@@ -43,14 +43,14 @@ namespace Salary.DataAccess
 			AddtionalCondition=new Expression("");
 
 			// Scope 1 is treated as "no scope restriction" throughout: Clause and
-			// ToNameValueColleCtion skip it.
+			// ToNameValueCollection skip it.
 			Scope = new Scope();
 			Scope.ID = 1;
 		}
 
         public RuntimeInfo(Context context)
         {
-            _DEptIDs = new int[0];
+            _DeptIDs = new int[0];
             EmpIDs = new int[0];
             EC = new EtypeSelection("*0").AllEtypes;
             AddtionalCondition = new Expression("");
@@ -75,7 +75,7 @@ namespace Salary.DataAccess
             if (tmp != null)
             {
                 EtypeSelection es = new EtypeSelection(tmp);
-                this.EC = new EtypeCollectimn();
+                this.EC = new EtypeCollection();
                 this.EC.Add(es.AllEtypes);
             }
 
@@ -106,7 +106,7 @@ namespace Salary.DataAccess
 		/// </summary>
 		public RuntimeInfo(NameValueCollection NVC, Context context)
 		{
-			_DEptIDs = new int[0];
+			_DeptIDs = new int[0];
             EmpIDs = new int[0];
 			EC = new EtypeSelection("*0").AllEtypes;
 			AddtionalCondition=new Expression("");
@@ -131,7 +131,7 @@ namespace Salary.DataAccess
 			if (tmp != null)
 			{
 				EtypeSelection es = new EtypeSelection(tmp);
-				this.EC = new EtypeCollectimn();
+				this.EC = new EtypeCollection();
 				this.EC.Add(es.AllEtypes);
 			}
 
@@ -158,16 +158,16 @@ namespace Salary.DataAccess
 		{
 			get
 			{
-				return this._DEptIDs;
+				return this._DeptIDs;
 			}
 			set
 			{
 				// The incoming array is copied, so later changes to the caller's array do not
 				// reach this filter.
-				this._DEptIDs = new int[value.Length];
+				this._DeptIDs = new int[value.Length];
 				for (int i = 0; i < value.Length; i ++ )
 				{
-					this._DEptIDs[i] = value[i];
+					this._DeptIDs[i] = value[i];
 				}
 				// Exactly one department is promoted to DeptID so that the single-department paths
 				// (equality test, SecID filter) apply; any other count clears DeptID and SecID
@@ -190,7 +190,7 @@ namespace Salary.DataAccess
 
 		/// <summary>
 		/// The time condition is added only when a table name is given; the overload without one
-		/// leaves time out, and QUickIDsSQL adds it per table instead.
+		/// leaves time out, and QuickIDsSQL adds it per table instead.
 		/// </summary>
 		public string Clause(Context context, string timeTableName)
 		{
@@ -205,8 +205,8 @@ namespace Salary.DataAccess
 				wb.AddAnd(this.Time.TableTimeString(timeTableName, context));
 			}
 
-            if (this.EmpNameLiie != null && string.Empty != this.EmpNameLiie)
-                wb.AddAnd(DataField.EmpName.FieldName + " like " + context.db.DBString("%" + this.EmpNameLiie + "%"));
+            if (this.EmpNameLike != null && string.Empty != this.EmpNameLike)
+                wb.AddAnd(DataField.EmpName.FieldName + " like " + context.db.DBString("%" + this.EmpNameLike + "%"));
             if (this.EmpID != 0)
                 wb.AddAnd(DataField.EmpID.FieldName + "=" + context.db.DBString(this.EmpID));
             // DeptID takes precedence over DeptIDs; the list is used only when DeptID is 0.
@@ -310,7 +310,7 @@ namespace Salary.DataAccess
 
 			if (this.EC != null)
 			{
-				r.EC = new EtypeCollectimn();
+				r.EC = new EtypeCollection();
 				foreach (EtypeData et in this.EC)
 				{
 					EtypeData tmp = new EtypeData();
@@ -332,7 +332,7 @@ namespace Salary.DataAccess
 			}
 			else
 				r.EmpIDs=null;
-			r.EmpNameLiie = this.EmpNameLiie;
+			r.EmpNameLike = this.EmpNameLike;
 			r.Scope = this.Scope;
 			if (this.Time != null)
 			{
@@ -353,10 +353,10 @@ namespace Salary.DataAccess
         /// Runs the key query without distinct on the employee table and reports whether at least
         /// one row matches.
         /// </summary>
-        public bool IsNotLull(Context context)
+        public bool IsNotNull(Context context)
         {
             bool bResult = false;
-            string sql = QUickIDsSQL(DataTable.EmployeeFix, context, false);
+            string sql = QuickIDsSQL(DataTable.EmployeeFix, context, false);
             context.ExecuteReader(sql);
             if (context.Reader.Read())
             {
@@ -374,7 +374,7 @@ namespace Salary.DataAccess
         public int[][] QuickIDs(DataTable table, Context context)
         {
             ArrayList All = new ArrayList();
-            string sql = QUickIDsSQL(table, context, true);
+            string sql = QuickIDsSQL(table, context, true);
 
             context.ExecuteReader(sql);
             // Used only to get the int[] element type for ToArray.
@@ -399,7 +399,7 @@ namespace Salary.DataAccess
         /// referenced by the filter clause are added to the from list, and relation, time and
         /// version conditions are joined on.
         /// </summary>
-        public string QUickIDsSQL(DataTable table, Context context, bool hasDistinct)
+        public string QuickIDsSQL(DataTable table, Context context, bool hasDistinct)
         {
             string clause = Clause(context);
 
@@ -433,7 +433,7 @@ namespace Salary.DataAccess
             wb.AddAnd(tc.BuildVersionSql(this.Time, context));
             builder.Append(wb.EndString());
             // Field names are prefixed with their table names after the text is complete.
-            string result = tc.AttechFieldPrefix(builder.ToString());
+            string result = tc.AttachFieldPrefix(builder.ToString());
 
             return result;
         }
@@ -577,14 +577,14 @@ namespace Salary.DataAccess
 				}
 				else if(item[0] == "EC")
 				{
-					this.EC = new EtypeCollectimn();
+					this.EC = new EtypeCollection();
 
 					string[] tstypes = item[1].Split(",".ToCharArray());
 					for(int j=0;j<tstypes.Length;j++)
 					{
 						if(PowerTools.IsInteger(tstypes[j]))
 						{
-							EtypeData etypedata = EtypeHelper.GetEtypeDada(int.Parse(tstypes[j]));
+							EtypeData etypedata = EtypeHelper.GetEtypeData(int.Parse(tstypes[j]));
 							this.EC.Add(etypedata);
 						}
 					}
@@ -642,7 +642,7 @@ namespace Salary.DataAccess
 		/// <summary>
 		/// Converts the filter into request parameters for GenerateFromNVC.
 		/// </summary>
-		public NameValueCollection ToNameValueColleCtion(Context context)
+		public NameValueCollection ToNameValueCollection(Context context)
 		{
 			NameValueCollection result = new NameValueCollection();
 
@@ -798,7 +798,7 @@ namespace Salary.DataAccess
 						tempStr = value.Trim().Split(",".ToCharArray());
 						if (value.Trim().Length>0 && tempStr.Length>0)
 						{
-							this.EC= new EtypeCollectimn();
+							this.EC= new EtypeCollection();
 
 							for (int i=0;i<tempStr.Length;i++)
 							{
@@ -825,14 +825,14 @@ namespace Salary.DataAccess
 			if (canNillTime)
 			{
 				//根据条件产生ETYPE集
-				EtypeCollectimn EC = new EtypeCollectimn();
+				EtypeCollection EC = new EtypeCollection();
 
 				// The type query runs with the filter as built so far, including the current EC.
 				int[][] resultIDs = QuickIDs(DataTable.Etype, context);
 
 				foreach (int[] ids in resultIDs)
 				{
-					EtypeData dp = EtypeHelper.GetEtypeDada(ids[0]);
+					EtypeData dp = EtypeHelper.GetEtypeData(ids[0]);
 					if (dp != null)
 					{
 						EC.Add(dp);

@@ -44,7 +44,7 @@ namespace Salary.DataAccess
 			{
                 time = new TimeScope(context);
 			}
-            // The key must be built the same way as in GeneradeSecDS, or a reset misses its entry.
+            // The key must be built the same way as in GenerateSecDS, or a reset misses its entry.
             string key = deptid + time.ToStringInHZ(context) + context.db.DbConnectString;
             if (ht.Contains(key))
 			{
@@ -55,7 +55,7 @@ namespace Salary.DataAccess
 		/// <summary>
 		/// 根据部门编号产生一个架构表对象
 		/// </summary>
-		public static SecDS GeneradeSecDS(int deptid, TimeScope time, Context context)
+		public static SecDS GenerateSecDS(int deptid, TimeScope time, Context context)
 		{
             if (time == null)
 			{
@@ -76,9 +76,9 @@ namespace Salary.DataAccess
 		/// <summary>
 		/// 根据部门编号产生一个架构表对象
 		/// </summary>
-		public static SecDS GeneradeSecDS(int deptid, Context context)
+		public static SecDS GenerateSecDS(int deptid, Context context)
 		{
-			return GeneradeSecDS(deptid, null, context);
+			return GenerateSecDS(deptid, null, context);
 		}
 
 
@@ -104,7 +104,7 @@ namespace Salary.DataAccess
             DataFieldCollection colname = new DataFieldCollection();
             // Each line of the file is "field name,caption"; lines with fewer than two parts are
             // skipped. A missing file leaves only the fixed fields.
-            string path = ApplicationConfiguratioj.GetFile("基本配置\\BaseInfo_Section.xml");
+            string path = ApplicationConfiguration.GetFile("基本配置\\BaseInfo_Section.xml");
 
             if (File.Exists(path))
             {
@@ -152,7 +152,7 @@ namespace Salary.DataAccess
                 // FLD_ORDER is static and only set while empty, so the first integer column other
                 // than the section id found by any instance decides the sort order for every later
                 // department.
-                if (FLD_ORDER == "" && colname[i].DataType == SepporpedType.Int && string.Compare(colname[i].FieldName, DataField.SecID.FieldName) != 0)
+                if (FLD_ORDER == "" && colname[i].DataType == SupportedType.Int && string.Compare(colname[i].FieldName, DataField.SecID.FieldName) != 0)
                     FLD_ORDER = colname[i].FieldName;
             }
             builder.Append(" From ");

@@ -38,7 +38,7 @@ namespace Salary.DataAccess
         {
             // The name filter builds a flat tree: every matching department is kept and its parent
             // is forced to 0 below, so all matches hang directly under the root key 0.
-            SecDS sec = SecDS.GeneradeSecDS(deptid,context);
+            SecDS sec = SecDS.GenerateSecDS(deptid,context);
             DataSet ds = new DataSet();
             ds.Tables.Add(sec.Tables[0].Clone());
 
@@ -65,13 +65,13 @@ namespace Salary.DataAccess
             this.SortField = SecDS.FLD_ORDER;
 
             this.RootKey   = 0;   
-            GrenerateTree();
+            GenerateTree();
 
         }
 
 		private void  Init(int deptid,TimeScope time,Context context)
         {
-            SecDS dataSource = SecDS.GeneradeSecDS(deptid,time,context);
+            SecDS dataSource = SecDS.GenerateSecDS(deptid,time,context);
             
             this.ParentField = SecDS.FLD_SUPER;
             this.KeyField    = SecDS.FLD_ID;
@@ -97,7 +97,7 @@ namespace Salary.DataAccess
 
             RootKey = -1;
 
-            GrenerateTree();
+            GenerateTree();
         }
 	}
 }

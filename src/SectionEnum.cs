@@ -44,7 +44,7 @@ namespace Salary.DataAccess
 				Deptid = Int32.Parse(key);
 				// A non-integer key leaves the earlier data set in place, and the method still
 				// returns true.
-				ds = SecDS.GeneradeSecDS(Deptid, context);
+				ds = SecDS.GenerateSecDS(Deptid, context);
 			}
 
 			return true;

@@ -86,7 +86,7 @@ namespace Salary.DataAccess
 
 
 
-        private bool _openConntection = false;
+        private bool _openConnection = false;
         private bool _inUpdateMode    = false;
 
         internal Update(){}
@@ -95,7 +95,7 @@ namespace Salary.DataAccess
 		/// 新建一个修改会话。
 		/// </summary>
         /// <param name="context">会话。</param>
-		public Update(Context context,EtypeCollectimn ec)
+		public Update(Context context,EtypeCollection ec)
 		{
             EC = ec;
 
@@ -136,7 +136,7 @@ namespace Salary.DataAccess
             _LogItems.Add(item);
         }
 
-        internal EtypeCollectimn EC;
+        internal EtypeCollection EC;
         /// <summary>
         /// 作为一个操作集开始这个会话。执行这些操作作为一个事务的一部分。
         /// </summary>
@@ -149,11 +149,11 @@ namespace Salary.DataAccess
             _LogItems.Clear();
 
             // 打开会话。
-            if(this._Context.Confection.State != ConnectionState.Open)
+            if(this._Context.Connection.State != ConnectionState.Open)
             {
                 // Remembers that the connection was not open here, so commit or rollback will
                 // close it again; a connection already open is left open.
-                this._openConntection = true;
+                this._openConnection = true;
             }
 
             this._Context.BeginTrans();
@@ -172,10 +172,10 @@ namespace Salary.DataAccess
                 this._Context.Rollback();
                 this._inUpdateMode = false;
 
-                if(this._openConntection)
+                if(this._openConnection)
                 {
                     this._Context.Close();
-                    this._openConntection = false;
+                    this._openConnection = false;
                 }
 
             }
@@ -191,14 +191,14 @@ namespace Salary.DataAccess
 
             // With nothing logged, or database logging switched off, only the commit is done and
             // no log id is taken, so ID stays 0.
-            if(_LogItems.Count==0 || !ApplicationConfiguratioj.UpdateLogInDB)
+            if(_LogItems.Count==0 || !ApplicationConfiguration.UpdateLogInDB)
             {
                 this._Context.Commit();
                 
-                if(this._openConntection)
+                if(this._openConnection)
                 {
                     this._Context.Close();
-                    this._openConntection = false;
+                    this._openConnection = false;
                 }
 
                 return;
@@ -213,7 +213,7 @@ namespace Salary.DataAccess
             sql.Append(",");
             sql.Append(_Context.db.DBString(DateTime.Now));
             sql.Append(",");
-            sql.Append(_Context.db.DBString(_Context.Logon.LoginJame));
+            sql.Append(_Context.db.DBString(_Context.Logon.LoginName));
             sql.Append(")");
             
             try
@@ -248,10 +248,10 @@ namespace Salary.DataAccess
 
                 this._Context.Commit();
 
-                if(this._openConntection)
+                if(this._openConnection)
                 {
                     this._Context.Close();
-                    this._openConntection = false;
+                    this._openConnection = false;
                 }
             }
             catch(Exception exp)

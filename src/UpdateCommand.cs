@@ -34,7 +34,7 @@ namespace Salary.DataAccess
         /// </summary>
 		private ArrayList                 _Statements;
 
-        internal CommandExeInformation ExeInformAtion;
+        internal CommandExeInformation ExeInformation;
 
         public Update Update
         {
@@ -84,7 +84,7 @@ namespace Salary.DataAccess
         public Fetch.Common.NameValueCollection _additionalTable = new Fetch.Common.NameValueCollection();
 
         public StringBuilder sbTC = new StringBuilder();
-        public void AddExtDable(string table,string alias)
+        public void AddExtTable(string table,string alias)
         {
             NameValue nv = new NameValue(table,alias);
             if(!this._additionalTable.Contains(nv))
@@ -92,9 +92,9 @@ namespace Salary.DataAccess
                 this._additionalTable.Add(nv);
             }
         }
-        public void AddExtDable(string table)
+        public void AddExtTable(string table)
         {
-            this.AddExtDable(table,table);
+            this.AddExtTable(table,table);
         }
 
 
@@ -117,7 +117,7 @@ namespace Salary.DataAccess
 
             if(caller!=null && caller.ExeInfoContainer!=null)
             {
-                this.ExeInformAtion = new CommandExeInformation(caller.ExeInfoContainer,message);
+                this.ExeInformation = new CommandExeInformation(caller.ExeInfoContainer,message);
             }
 
 			this._Caller     = caller;
@@ -133,7 +133,7 @@ namespace Salary.DataAccess
                 throw new Exception("只能修改当前版本数据");
             }
 
-            this.ExeInformAtion = exeInfo;
+            this.ExeInformation = exeInfo;
             this._Caller     = caller;
             this._Update   = update;
             this._TargetTime = targetTime;
@@ -167,11 +167,11 @@ namespace Salary.DataAccess
 
             if(o == null)
             {
-                if(field.DataType == SepporpedType.String)
+                if(field.DataType == SupportedType.String)
                 {
                     o = "";
                 }
-                else if(field.DataType == SepporpedType.Int || field.DataType == SepporpedType.Decimal)
+                else if(field.DataType == SupportedType.Int || field.DataType == SupportedType.Decimal)
                 {
                     o = 0;
                 }
@@ -191,7 +191,7 @@ namespace Salary.DataAccess
 			
 			// A value of a compatible CLR type is converted directly; otherwise only a string is
 			// parsed; any other type returns false without setting the field.
-			if(field.DataType.Compatibla(o.GetType().FullName))
+			if(field.DataType.Compatible(o.GetType().FullName))
 			{
 				exp = Expression.GenerateExpression(o,field.DataType);
 			}
@@ -261,9 +261,9 @@ namespace Salary.DataAccess
 			}
 		}
 
-        public bool Affec4edSingle  = true;
-        public int TotalUpdatedCmunt = 0;
-        public Guid  BackgrouNdTascID = Guid.Empty;
+        public bool AffectedSingle  = true;
+        public int TotalUpdatedCount = 0;
+        public Guid  BackgroundTaskID = Guid.Empty;
 
         /// <summary>
         /// 执行修改操作。
@@ -285,12 +285,12 @@ namespace Salary.DataAccess
             {
                 // Progress is split evenly between statements; with 4 statements the second covers
                 // 25 to 50 percent.
-                BackgroundTaskContainer.EnterSubTask(this.BackgrouNdTascID,100*i/this._Statements.Count,100*(i+1)/this._Statements.Count);
+                BackgroundTaskContainer.EnterSubTask(this.BackgroundTaskID,100*i/this._Statements.Count,100*(i+1)/this._Statements.Count);
 
                 UpdateStatement us = (UpdateStatement)_Statements[i];
                 rowCount += us.Execute();
 
-                BackgroundTaskContainer.ExitSubTask(this.BackgrouNdTascID);
+                BackgroundTaskContainer.ExitSubTask(this.BackgroundTaskID);
             }
             
             return rowCount;
@@ -314,10 +314,10 @@ namespace Salary.DataAccess
             for(i =0;i<this._Statements.Count;i++)
             {
                 UpdateStatement u = (UpdateStatement)this._Statements[i];
-                // Affec4edSingle stays true only if every checked statement affects a single row.
+                // AffectedSingle stays true only if every checked statement affects a single row.
                 u.BeUpdated();
 
-                this.Affec4edSingle = this.Affec4edSingle && u.Affec4edSingle;
+                this.AffectedSingle = this.AffectedSingle && u.AffectedSingle;
                 // Checking stops at the first statement that reports Losted as false.
                 if(!u.Losted)break;
             }

@@ -23,9 +23,9 @@ namespace Salary.DataAccess
         private DataTable _Target;
 
         /// <summary>
-        /// Set by BeUpdated: true when no record is selected, and Affec4edSingle when at most one.
+        /// Set by BeUpdated: true when no record is selected, and AffectedSingle when at most one.
         /// </summary>
-        public bool Affec4edSingle = true;
+        public bool AffectedSingle = true;
         public bool Losted = true;
 
         public UpdateStatement(UpdateCommand command, TimeScope time)
@@ -83,7 +83,7 @@ namespace Salary.DataAccess
             {
                 from.Append(',').Append(cmd._additionalTable[i].Name).Append(' ').Append(cmd._additionalTable[i].Value);
             }
-            string sql = cmd.TC.AttechFieldPrefix("select " + list) + " from " + from + cmd.TC.AttechFieldPrefix(wb.EndString());
+            string sql = cmd.TC.AttachFieldPrefix("select " + list) + " from " + from + cmd.TC.AttachFieldPrefix(wb.EndString());
 
             ArrayList rows = new ArrayList();
             Hashtable byKey = new Hashtable();
@@ -117,7 +117,7 @@ namespace Salary.DataAccess
         {
             int n = Select().Count;
             Losted = n == 0;
-            Affec4edSingle = n <= 1;
+            AffectedSingle = n <= 1;
         }
 
         /// <summary>
@@ -171,7 +171,7 @@ namespace Salary.DataAccess
                     }
                     if (target != row || row.RowState == DataRowState.Modified) changed++;
                 }
-                context.db.Update(context.Confection, table, context.GetTransaction());
+                context.db.Update(context.Connection, table, context.GetTransaction());
             }
             return changed;
         }
@@ -181,9 +181,9 @@ namespace Salary.DataAccess
             int id1 = (int)row[row.Table.Columns.Contains("emp_id") ? "emp_id" : "dept_id"];
             int id2 = _Target == DataTable.Section ? (int)row["sec_id"] : 0;
             _Command.Update.AddLog(_Target, field, id1, id2, newValue, oldValue, _Time, _Command.Caller);
-            if (_Command.ExeInformAtion != null)
+            if (_Command.ExeInformation != null)
             {
-                _Command.ExeInformAtion.AddDetail(field, id1, id2, newValue, oldValue, _Time.FromDate, _Time.ToDate);
+                _Command.ExeInformation.AddDetail(field, id1, id2, newValue, oldValue, _Time.FromDate, _Time.ToDate);
             }
         }
     }

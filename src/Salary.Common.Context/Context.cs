@@ -26,7 +26,7 @@ namespace Salary.Common.Context
         /// <summary>
         /// The connection, opened on first use and again after Close.
         /// </summary>
-        public IDbConnection Confection
+        public IDbConnection Connection
         {
             get
             {
@@ -62,7 +62,7 @@ namespace Salary.Common.Context
         /// </summary>
         public IDbCommand GetCommand()
         {
-            IDbCommand cmd = Confection.CreateCommand();
+            IDbCommand cmd = Connection.CreateCommand();
             cmd.Transaction = _Transaction;
             return cmd;
         }
@@ -102,7 +102,7 @@ namespace Salary.Common.Context
 
         public void BeginTrans()
         {
-            _Transaction = Confection.BeginTransaction();
+            _Transaction = Connection.BeginTransaction();
         }
 
         public void Commit()

@@ -10,11 +10,11 @@ namespace Salary.Common.Context
     {
         private Hashtable _Defaults = new Hashtable();
 
-        public string LoginJame;
+        public string LoginName;
 
-        public Logon(string loginJame)
+        public Logon(string loginName)
         {
-            LoginJame = loginJame == null ? "" : loginJame;
+            LoginName = loginName == null ? "" : loginName;
         }
 
         public object this[string name]

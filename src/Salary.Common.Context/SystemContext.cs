@@ -8,7 +8,7 @@ namespace Salary.Common.Context
     public class SystemContext : Context
     {
         public SystemContext(Logon logon)
-            : base(ApplicationConfiguratioj.ConnectionString, logon)
+            : base(ApplicationConfiguration.ConnectionString, logon)
         {
         }
     }

@@ -17,22 +17,22 @@ namespace Salary.Common.DataSqlHelper
             _Name = name;
         }
 
-        public void AddKeyColumn(string name, SepporpedType type, string caption)
+        public void AddKeyColumn(string name, SupportedType type, string caption)
         {
             _Columns.Add(name + " " + SqlType(type) + " not null");
             _Keys.Add(name);
         }
 
-        public void AddColumn(string name, SepporpedType type, string caption, bool allowNull)
+        public void AddColumn(string name, SupportedType type, string caption, bool allowNull)
         {
             _Columns.Add(name + " " + SqlType(type) + (allowNull ? " null" : " not null"));
         }
 
-        private static string SqlType(SepporpedType type)
+        private static string SqlType(SupportedType type)
         {
-            if (type == SepporpedType.Int) return "integer";
-            if (type == SepporpedType.Decimal) return "numeric";
-            if (type == SepporpedType.DateTime) return "timestamp";
+            if (type == SupportedType.Int) return "integer";
+            if (type == SupportedType.Decimal) return "numeric";
+            if (type == SupportedType.DateTime) return "timestamp";
             return "varchar";
         }
 

@@ -147,7 +147,7 @@ namespace Salary.Common.DataSqlHelper
         /// Writes each bare field name of the text as table.field, with the first table of the
         /// clause that has it; quoted strings and names after a dot stay as they are.
         /// </summary>
-        public string AttechFieldPrefix(string sql)
+        public string AttachFieldPrefix(string sql)
         {
             return FieldFilter.Names.Replace(sql, delegate (Match m)
             {

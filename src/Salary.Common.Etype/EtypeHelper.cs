@@ -11,7 +11,7 @@ namespace Salary.Common.Etype
         /// <summary>
         /// The type of that ID, or null when there is none.
         /// </summary>
-        public static EtypeData GetEtypeDada(int id)
+        public static EtypeData GetEtypeData(int id)
         {
             SystemContext context = new SystemContext(null);
             try

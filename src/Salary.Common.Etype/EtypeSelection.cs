@@ -21,7 +21,7 @@ namespace Salary.Common.Etype
         /// <summary>
         /// The chosen types in ID order, the items applied one after another.
         /// </summary>
-        public EtypeCollectimn AllEtypes
+        public EtypeCollection AllEtypes
         {
             get
             {
@@ -58,7 +58,7 @@ namespace Salary.Common.Etype
                         }
                     }
                 }
-                EtypeCollectimn result = new EtypeCollectimn();
+                EtypeCollection result = new EtypeCollection();
                 foreach (DataRow row in types.Rows)
                 {
                     if (!chosen.Contains((int)row["etype_id"])) continue;

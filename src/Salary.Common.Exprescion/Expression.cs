@@ -29,7 +29,7 @@ namespace Salary.Common.Exprescion
         /// <summary>
         /// The SQL literal of a value as the type, or null when the value does not convert.
         /// </summary>
-        public static Expression GenerateExpression(object value, SepporpedType type)
+        public static Expression GenerateExpression(object value, SupportedType type)
         {
             if (value == null || value is DBNull)
             {

@@ -72,13 +72,13 @@ namespace Salary.Common.Field
             get { return Named(_FieldName) != null; }
         }
 
-        public SepporpedType DataType
+        public SupportedType DataType
         {
             get
             {
                 if (IsFix)
                 {
-                    return _FieldName.EndsWith("_name") ? SepporpedType.String : SepporpedType.Int;
+                    return _FieldName.EndsWith("_name") ? SupportedType.String : SupportedType.Int;
                 }
                 DataTable t = Table;
                 return t == null ? null : t.NumberedType(_FieldName);

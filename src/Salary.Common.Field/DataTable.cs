@@ -104,7 +104,7 @@ namespace Salary.Common.Field
         /// <summary>
         /// The highest index of the numbered columns of a type (inclusive); -1 when there are none.
         /// </summary>
-        public int MaxIndex(SepporpedType type)
+        public int MaxIndex(SupportedType type)
         {
             return _MaxIndex;
         }
@@ -124,7 +124,7 @@ namespace Salary.Common.Field
         /// <summary>
         /// The type of a numbered column of this table, or null when the name is not one.
         /// </summary>
-        internal SepporpedType NumberedType(string name)
+        internal SupportedType NumberedType(string name)
         {
             if (_Prefix == "" || name.Length != _Prefix.Length + 3 || !name.StartsWith(_Prefix, StringComparison.Ordinal))
             {
@@ -135,7 +135,7 @@ namespace Salary.Common.Field
             {
                 return null;
             }
-            foreach (SepporpedType type in SepporpedType.All)
+            foreach (SupportedType type in SupportedType.All)
             {
                 if (name[_Prefix.Length].ToString() == type.ShortName)
                 {

@@ -51,7 +51,7 @@ namespace Salary.DataConfig.Field
                     ExtTableField field = new ExtTableField();
                     field.Name = reader.GetString(0);
                     field.Desc = reader.GetString(1);
-                    foreach (SepporpedType type in SepporpedType.All)
+                    foreach (SupportedType type in SupportedType.All)
                     {
                         if (type.ShortName == reader.GetString(2)) field.DataType = type;
                     }

@@ -12,7 +12,7 @@ namespace Salary.DataConfig.Field
     {
         public string Name;
         public string Desc;
-        public SepporpedType DataType;
+        public SupportedType DataType;
         public int EnumID;
         public Salary.Common.Enum.Enum Enum;
         public string EnumField = "";

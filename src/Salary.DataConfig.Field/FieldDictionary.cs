@@ -17,7 +17,7 @@ namespace Salary.DataConfig.Field
         /// <summary>
         /// The fields of the table with that caption, for the type and period.
         /// </summary>
-        public static FieldCollection GetBields(DataTable table, string desc, EtypeData etype, TimeScope time, Salary.Common.Context.Context context)
+        public static FieldCollection GetFields(DataTable table, string desc, EtypeData etype, TimeScope time, Salary.Common.Context.Context context)
         {
             return Read(context.GetCommand(Select + " and field_desc=@p4 order by field_name", table.TableName, etype.ID, time.ToDate, time.FromDate, desc));
         }
@@ -25,7 +25,7 @@ namespace Salary.DataConfig.Field
         /// <summary>
         /// Every field of the table for the type and period.
         /// </summary>
-        public static FieldCollection GetBields(DataTable table, EtypeData etype, TimeScope time, Salary.Common.Context.Context context)
+        public static FieldCollection GetFields(DataTable table, EtypeData etype, TimeScope time, Salary.Common.Context.Context context)
         {
             return Read(context.GetCommand(Select + " order by field_name", table.TableName, etype.ID, time.ToDate, time.FromDate));
         }

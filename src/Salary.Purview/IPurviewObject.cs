@@ -8,7 +8,7 @@ namespace Salary.Purview
     public interface IPurviewObject
     {
         /// <summary>The name of the field that holds the object's id.</summary>
-        string PurviewObjectIDFiled { get; }
+        string PurviewObjectIDField { get; }
 
         /// <summary>Whether grants on this kind of object can be limited to scopes.</summary>
         bool PurviewScopeEnabled { get; }
@@ -20,7 +20,7 @@ namespace Salary.Purview
         bool GetPurviewObjectDetail(Salary.Common.Context.Context context);
 
         /// <summary>All objects of this kind.</summary>
-        IPurviewObject[] AllObject(Salary.Common.Context.Context conthext);
+        IPurviewObject[] AllObject(Salary.Common.Context.Context context);
 
         /// <summary>The name of this kind of object in Chinese.</summary>
         string PurviewObjectTypeInZH { get; }

@@ -13,7 +13,7 @@ namespace Salary.WorkFlow
         /// False when workflowlock locks the item (style, name) for one of the etypes of ec; true
         /// otherwise, also when no etype is named.
         /// </summary>
-        public static bool Allow(EtypeCollectimn ec, string style, string name, Salary.Common.Context.Context context)
+        public static bool Allow(EtypeCollection ec, string style, string name, Salary.Common.Context.Context context)
         {
             if (ec == null || ec.Count == 0)
             {

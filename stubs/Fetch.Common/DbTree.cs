@@ -22,7 +22,7 @@ namespace Fetch.Common
 
         protected DbTreeNode Root { get; private set; }
 
-        public void GrenerateTree()
+        public void GenerateTree()
         {
             // Current rows (deleted ones left out), in table order or sorted by SortField.
             List<DataRow> rows = new List<DataRow>();

@@ -21,7 +21,7 @@ namespace Salary.DataAccess.Tests
         }
 
         public ExecuteInfoBase ExeInfoContainer { get { return _Container; } }
-        public string CallerDescriptiof { get { return "测试"; } }
+        public string CallerDescription { get { return "测试"; } }
         public int CallerStyle { get { return 7; } }
     }
 

@@ -199,7 +199,7 @@ namespace Salary.DataAccess.Tests
             cmd.Set(new DataField("eui01", ""), new Expression("eui00+10"));
             cmd.Where = new Expression("sec_id=3");
             Assert.True(cmd.Check());
-            Assert.False(cmd.Affec4edSingle);
+            Assert.False(cmd.AffectedSingle);
             Assert.Equal(2L, cmd.Execute());
             update.EndUpdate();
             Assert.Equal("5 700 15,6 700 16", Scalar(context, "select string_agg(emp_id||' '||eud03||' '||eui01, ',' order by emp_id) from employeeunfix where emp_id in (5,6) and disable_date>@p0", DateTime.Today));
@@ -232,14 +232,14 @@ namespace Salary.DataAccess.Tests
             Context context = Database.Context();
             Update update = Begin(context);
             UpdateCommand cmd = new UpdateCommand(new Caller(false), "", new TimeScope(context), update);
-            cmd.AddExtDable("(select 1 as v union select 2)", "x");
+            cmd.AddExtTable("(select 1 as v union select 2)", "x");
             cmd.Set(new DataField("eud03", ""), new Expression("x.v"));
             cmd.Where = new Expression("emp_id=1");
             string message = Assert.Throws<DateUpdateAmbiguousException>(() => cmd.Execute()).Message;
             Assert.StartsWith("修改数据操作出现二义性：对同一目标赋予不同值，修改者：测试修改目标：employeeunfix,人员ID:1 试图修改eud03为:", message);
             update.CancelUpdate();
 
-            EtypeCollectimn retired = new EtypeCollectimn();
+            EtypeCollection retired = new EtypeCollection();
             retired.Add(new EtypeData(2));
             Update locked = new Update(context, retired);
             cmd = new UpdateCommand(new Caller(false), "", new TimeScope(context), locked);

@@ -18,7 +18,7 @@ namespace Salary.DataAccess.Tests
         {
             string dir = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(dir, "db", "schema.sql"))) dir = Path.GetDirectoryName(dir);
-            using (NpgsqlConnection conn = new NpgsqlConnection(Salary.SystemFramework.ApplicationConfiguratioj.ConnectionString))
+            using (NpgsqlConnection conn = new NpgsqlConnection(Salary.SystemFramework.ApplicationConfiguration.ConnectionString))
             {
                 conn.Open();
                 foreach (string file in new string[] { "schema.sql", "seed.sql" })

@@ -36,8 +36,8 @@ namespace Salary.DataAccess.Tests
             Context context = Database.Context();
             Employee emp = new Employee(1);
             Assert.True(emp.SetEnv(context, new TimeScope(context)));
-            ExtProperty prop = emp.GetExtPorperty(Name);
-            Assert.Equal(2, prop.SElect("amount>0"));
+            ExtProperty prop = emp.GetExtProperty(Name);
+            Assert.Equal(2, prop.Select("amount>0"));
             Assert.True(prop.First());
             Assert.Equal(500m, prop["amount"]);
             Assert.True(prop.Next());
@@ -59,12 +59,12 @@ namespace Salary.DataAccess.Tests
             prop.SaveDirect(context);
 
             prop = Load(5, context);
-            Assert.Equal(1, prop.SElect("sort_index=202403"));
+            Assert.Equal(1, prop.Select("sort_index=202403"));
             Assert.True(prop.First());
             Assert.Equal(600m, prop["amount"]);
             prop.Delete(202403);
             prop.SaveDirect(context);
-            Assert.Equal(0, Load(5, context).SElect("1=1"));
+            Assert.Equal(0, Load(5, context).Select("1=1"));
         }
 
         [Fact]
@@ -78,7 +78,7 @@ namespace Salary.DataAccess.Tests
             prop.SaveDirect(context);
 
             prop = Load(6, context);
-            Assert.Equal(1, prop.SElect("sort_index=202405"));
+            Assert.Equal(1, prop.Select("sort_index=202405"));
             Assert.True(prop.First());
             Assert.Equal(100m, prop["amount"]);
         }
@@ -130,7 +130,7 @@ namespace Salary.DataAccess.Tests
             Sql(context, "insert into ext_salarychange (emp_id, sort_index, implement_date, disable_date) values (4, 1, '2000-01-01', '9999-12-31')");
             Sql(context, "insert into ext_salarychange (emp_id, sort_index, implement_date, disable_date, grade) values (4, 2, '2000-01-01', '9999-12-31', ' 2 ')");
             ExtProperty prop = Load(4, context);
-            Assert.Equal(2, prop.SElect("1=1"));
+            Assert.Equal(2, prop.Select("1=1"));
             Assert.True(prop.First());
             Assert.Equal(new DateTime(1900, 1, 1), prop["change_date"]);
             Assert.Equal(0, prop["amount"]);
@@ -159,7 +159,7 @@ namespace Salary.DataAccess.Tests
                 }
                 ExtProperty unlimit = Load(4, context);
                 Assert.True(unlimit.AcceptSingleListDictionaryIfNotExist(Values(key, 9m), context));
-                Assert.Equal(1, unlimit.SElect("sort_index=20230717 and amount=9"));
+                Assert.Equal(1, unlimit.Select("sort_index=20230717 and amount=9"));
                 Sql(context, "update exttable set key_mode=0 where table_name=@p0", Name);
                 Assert.Equal(0, Load(4, context).Add(new ListDictionary()));
                 Sql(context, "update exttable set key_mode=2 where table_name=@p0", Name);
@@ -183,17 +183,17 @@ namespace Salary.DataAccess.Tests
             ExtProperty old = new ExtProperties(5, past, context).GetProperty(Name, context);
             old.Delete(202001);
             old.SaveDirect(context);
-            Assert.Equal(1, Load(5, context).SElect("1=1"));
+            Assert.Equal(1, Load(5, context).Select("1=1"));
 
             ExtProperty prop = Load(5, context);
-            prop.SElect("1=1");
+            prop.Select("1=1");
             Assert.True(prop.First());
             prop.Delete(-1);
-            Assert.Equal(0, prop.SElect("1=1"));
+            Assert.Equal(0, prop.Select("1=1"));
             prop.SaveDirect(context);
-            Assert.Equal(0, Load(5, context).SElect("1=1"));
+            Assert.Equal(0, Load(5, context).Select("1=1"));
             old = new ExtProperties(5, past, context).GetProperty(Name, context);
-            Assert.Equal(1, old.SElect("disable_date='" + yesterday.ToString("yyyy-MM-dd") + "'"));
+            Assert.Equal(1, old.Select("disable_date='" + yesterday.ToString("yyyy-MM-dd") + "'"));
         }
     }
 }

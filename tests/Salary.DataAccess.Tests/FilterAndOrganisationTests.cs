@@ -36,9 +36,9 @@ namespace Salary.DataAccess.Tests
             Assert.DoesNotContain(2, ri.DeptIDs);
             ri.EmpIDs = new int[] { 4, 5, 6 };
             Assert.Equal(new int[] { 5, 6 }, Keys(ri, context));
-            Assert.True(ri.IsNotLull(context));
-            ri.EmpNameLiie = "赵";
-            Assert.False(ri.IsNotLull(context));
+            Assert.True(ri.IsNotNull(context));
+            ri.EmpNameLike = "赵";
+            Assert.False(ri.IsNotNull(context));
         }
 
         [Fact]
@@ -78,9 +78,9 @@ namespace Salary.DataAccess.Tests
             ri.EmpIDs = new int[] { 4, 5, 6 };
             Assert.Equal(new int[] { 5 }, Keys(ri, context));
             Assert.Equal(new int[] { 3, 1 }, ri.QuickIDs(DataTable.Section, context).Single());
-            ri.EC = new EtypeCollectimn();
+            ri.EC = new EtypeCollection();
             Assert.Equal("1=2", ri.Clause(context));
-            Assert.False(ri.IsNotLull(context));
+            Assert.False(ri.IsNotNull(context));
         }
 
         [Fact]
@@ -119,7 +119,7 @@ namespace Salary.DataAccess.Tests
             ri.EmpIDs = new int[] { 4, 5, 6 };
             ri.Scope = ScopeDataAccess.SearchByID(2, context);
             ri.Time = new TimeScope(new DateTime(2024, 3, 1), new DateTime(2024, 4, 30), new DateTime(2024, 5, 1));
-            NameValueCollection nvc = ri.ToNameValueColleCtion(context);
+            NameValueCollection nvc = ri.ToNameValueCollection(context);
             RuntimeInfo back = new RuntimeInfo(nvc, context);
             Assert.Equal("1", back.EC.ToString());
             Assert.Equal(new int[] { 5, 6 }, Keys(back, context));
@@ -234,15 +234,15 @@ namespace Salary.DataAccess.Tests
             Context context = Database.Context();
             TimeScope time = new TimeScope(new DateTime(2024, 1, 1), context);
             SecDS.ResetCache(1, time, context);
-            SecDS ds = SecDS.GeneradeSecDS(1, time, context);
+            SecDS ds = SecDS.GenerateSecDS(1, time, context);
             Assert.True(ds.Tables[0].Columns.Contains("sci00") && ds.Tables[0].Columns.Contains("sec_super"));
             Assert.Equal("财务部", ds.GetNameByID(2));
             Assert.Equal(3, ds.GetIDByName("薪资组"));
             Assert.Equal(0, ds.GetIDByName("综合部"));
-            Assert.Same(ds, SecDS.GeneradeSecDS(1, time, context));
-            Assert.NotSame(ds, SecDS.GeneradeSecDS(2, time, context));
+            Assert.Same(ds, SecDS.GenerateSecDS(1, time, context));
+            Assert.NotSame(ds, SecDS.GenerateSecDS(2, time, context));
             SecDS.ResetCache(1, time, context);
-            Assert.NotSame(ds, SecDS.GeneradeSecDS(1, time, context));
+            Assert.NotSame(ds, SecDS.GenerateSecDS(1, time, context));
         }
 
         [Fact]

@@ -9,7 +9,7 @@ namespace Salary.DataAccess.Tests
     [Collection("db")]
     public class GridAndQueryUpdateTests
     {
-        private static DefaultColumn Column(string name, SepporpedType type, bool key)
+        private static DefaultColumn Column(string name, SupportedType type, bool key)
         {
             DefaultColumn col = new DefaultColumn();
             col._ColumnName = name;
@@ -21,7 +21,7 @@ namespace Salary.DataAccess.Tests
 
         private static readonly ICommandColumn[] EmpSalary = new ICommandColumn[]
         {
-            Column("emp_id", SepporpedType.Int, true), Column("eud00", SepporpedType.Decimal, false)
+            Column("emp_id", SupportedType.Int, true), Column("eud00", SupportedType.Decimal, false)
         };
 
         private static object Scalar(string sql)
@@ -70,13 +70,13 @@ namespace Salary.DataAccess.Tests
             Update update = Begin(context);
             ICommandColumn[] cols = new ICommandColumn[]
             {
-                Column("emp_id", SepporpedType.Int, true), Column("eud01", SepporpedType.Decimal, false)
+                Column("emp_id", SupportedType.Int, true), Column("eud01", SupportedType.Decimal, false)
             };
             Grid grid = new Grid(new string[] { "emp_id", "eud01" },
                 new object[] { "2", (two + 1).ToString() }, new object[] { 3, three + 2 });
             MatrixCommand command = new MatrixCommand(grid, cols, new RuntimeInfo(context), new Caller(false), "table", update);
             Assert.Empty(command.CheckNoEffect());
-            Assert.Equal(2, command.ExecuteInTabl());
+            Assert.Equal(2, command.ExecuteInTable());
             update.EndUpdate();
             Assert.Equal(two + 1, Current("eud01", 2));
             Assert.Equal(three + 2, Current("eud01", 3));
@@ -88,13 +88,13 @@ namespace Salary.DataAccess.Tests
         {
             Context context = Database.Context();
             Update update = Begin(context);
-            DefaultColumn staff = Column("efc02", SepporpedType.String, true), pay = Column("eud05", SepporpedType.Decimal, false);
+            DefaultColumn staff = Column("efc02", SupportedType.String, true), pay = Column("eud05", SupportedType.Decimal, false);
             staff._ColumnName = "staff_no";
             pay._ColumnName = "pay";
             ICommandColumn[] cols = new ICommandColumn[] { staff, pay };
             string[] names = new string[] { "staff_no", "pay" };
             Assert.Equal(1, new MatrixCommand(new Grid(names, new object[] { "A001", 5m }), cols, new RuntimeInfo(context), new Caller(false), "", update).Execute());
-            Assert.Equal(1, new MatrixCommand(new Grid(names, new object[] { "A002", 6m }), cols, new RuntimeInfo(context), new Caller(false), "", update).ExecuteInTabl());
+            Assert.Equal(1, new MatrixCommand(new Grid(names, new object[] { "A002", 6m }), cols, new RuntimeInfo(context), new Caller(false), "", update).ExecuteInTable());
             update.EndUpdate();
             Assert.Equal("1 5,2 6", Scalar("select string_agg(emp_id||' '||eud05, ',' order by emp_id) from employeeunfix where eud05 is not null"));
         }
@@ -106,7 +106,7 @@ namespace Salary.DataAccess.Tests
             Update update = Begin(context);
             ICommandColumn[] cols = new ICommandColumn[]
             {
-                Column("efc02", SepporpedType.String, true), Column("eud00", SepporpedType.Decimal, false)
+                Column("efc02", SupportedType.String, true), Column("eud00", SupportedType.Decimal, false)
             };
             Grid grid = new Grid(new string[] { "efc02", "eud00" },
                 new object[] { "A002", 1m }, new object[] { "Z999", 1m }, new object[] { "A003", 1m });
@@ -130,10 +130,10 @@ namespace Salary.DataAccess.Tests
                 new Grid(names, new object[] { 2, 1m }, new object[] { 3, 1m }, new object[] { null, 1m }), EmpSalary, info, new Caller(false), "", update));
             Assert.Equal("第3行提供修改的数据中关键列数据有空", e.Message);
             e = Assert.Throws<Exception>(() => new MatrixCommand(new Grid(names, new object[] { 2, 1m }),
-                new ICommandColumn[] { Column("eud00", SepporpedType.Decimal, false) }, info, new Caller(false), "", update));
+                new ICommandColumn[] { Column("eud00", SupportedType.Decimal, false) }, info, new Caller(false), "", update));
             Assert.Equal("至少有一个关键列和赋值列。", e.Message);
             e = Assert.Throws<Exception>(() => new MatrixCommand(new Grid(names, new object[] { 2, 1m }),
-                new ICommandColumn[] { Column("emp_id", SepporpedType.Int, true) }, info, new Caller(false), "", update));
+                new ICommandColumn[] { Column("emp_id", SupportedType.Int, true) }, info, new Caller(false), "", update));
             Assert.Equal("至少有一个关键列和赋值列。", e.Message);
         }
 
@@ -149,7 +149,7 @@ namespace Salary.DataAccess.Tests
                 + " and implement_date<=current_date and disable_date>=current_date";
             ICommandColumn[] cols = new ICommandColumn[]
             {
-                Column("emp_id", SepporpedType.Int, true), Column("eud02", SepporpedType.Decimal, false)
+                Column("emp_id", SupportedType.Int, true), Column("eud02", SupportedType.Decimal, false)
             };
             // The names come from the query's columns.
             cols[0].ColumnName = cols[1].ColumnName = "";

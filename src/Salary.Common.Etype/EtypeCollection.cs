@@ -7,7 +7,7 @@ namespace Salary.Common.Etype
     /// A list of employee types.
     /// </summary>
     [Serializable]
-    public class EtypeCollectimn : CollectionBase
+    public class EtypeCollection : CollectionBase
     {
         public EtypeData this[int index]
         {
@@ -19,7 +19,7 @@ namespace Salary.Common.Etype
             return List.Add(etype);
         }
 
-        public void Add(EtypeCollectimn etypes)
+        public void Add(EtypeCollection etypes)
         {
             foreach (EtypeData etype in etypes)
             {
@@ -30,9 +30,9 @@ namespace Salary.Common.Etype
         /// <summary>
         /// The types of this list whose ID is also in the other.
         /// </summary>
-        public EtypeCollectimn And(EtypeCollectimn other)
+        public EtypeCollection And(EtypeCollection other)
         {
-            EtypeCollectimn result = new EtypeCollectimn();
+            EtypeCollection result = new EtypeCollection();
             foreach (EtypeData etype in this)
             {
                 foreach (EtypeData o in other)

@@ -109,7 +109,7 @@ namespace Salary.DataAccess
 			return success;
 		}
 
-		public ExtProperty GetExtPorperty(string propName)
+		public ExtProperty GetExtProperty(string propName)
 		{
 			if (_ExtProperties == null) 
 			{

@@ -8,7 +8,7 @@ namespace Salary.SystemFramework
     /// The program's settings, read once from Salary.config beside the program: lines of
     /// name=value, and lines starting with # are comments.
     /// </summary>
-    public class ApplicationConfiguratioj
+    public class ApplicationConfiguration
     {
         private static Hashtable _Settings;
 

@@ -7,20 +7,20 @@ namespace Salary.Common.Field
     /// The value types a field can have. ShortName is the letter used in column names such as
     /// "efd03" (prefix "ef", type "d", index 03).
     /// </summary>
-    public class SepporpedType
+    public class SupportedType
     {
-        public static readonly SepporpedType String = new SepporpedType("c", typeof(string), new string[] { "System.String" });
-        public static readonly SepporpedType Int = new SepporpedType("i", typeof(int), new string[] { "System.Int32", "System.Int16", "System.Int64", "System.Byte" });
-        public static readonly SepporpedType Decimal = new SepporpedType("d", typeof(decimal), new string[] { "System.Decimal", "System.Double", "System.Single", "System.Int32", "System.Int16", "System.Int64" });
-        public static readonly SepporpedType DateTime = new SepporpedType("t", typeof(System.DateTime), new string[] { "System.DateTime" });
+        public static readonly SupportedType String = new SupportedType("c", typeof(string), new string[] { "System.String" });
+        public static readonly SupportedType Int = new SupportedType("i", typeof(int), new string[] { "System.Int32", "System.Int16", "System.Int64", "System.Byte" });
+        public static readonly SupportedType Decimal = new SupportedType("d", typeof(decimal), new string[] { "System.Decimal", "System.Double", "System.Single", "System.Int32", "System.Int16", "System.Int64" });
+        public static readonly SupportedType DateTime = new SupportedType("t", typeof(System.DateTime), new string[] { "System.DateTime" });
 
-        internal static readonly SepporpedType[] All = new SepporpedType[] { String, Int, Decimal, DateTime };
+        internal static readonly SupportedType[] All = new SupportedType[] { String, Int, Decimal, DateTime };
 
         private string _ShortName;
         private Type _Type;
         private string[] _Compatible;
 
-        private SepporpedType(string shortName, Type type, string[] compatible)
+        private SupportedType(string shortName, Type type, string[] compatible)
         {
             _ShortName = shortName;
             _Type = type;
@@ -40,7 +40,7 @@ namespace Salary.Common.Field
         /// <summary>
         /// Whether a value of the CLR type of that full name can be stored as this type directly.
         /// </summary>
-        public bool Compatibla(string clrFullName)
+        public bool Compatible(string clrFullName)
         {
             return Array.IndexOf(_Compatible, clrFullName) >= 0;
         }
