@@ -1,4 +1,4 @@
--- What the jobs need to run: scopes, employee types, units, sections, employees, field captions,
+-- What the library needs to run: scopes, employee types, units, sections, employees, field captions,
 -- one enumeration, one extension table and one workflow lock. Rows hold from 2000 on, unchanged.
 insert into scope values (1, '全部人员', ''), (2, '在职人员', 'etype_id=1');
 

@@ -315,7 +315,7 @@ using Salary.DataConfig.Field;
             }
             // The old row is closed and the new version added only when some value really changed;
             // with no change the unadded copy is left unused.
-            if (editable && (object)row != (object)nr)
+            if (editable && row != nr)
             {
                 row["disable_date"] = PowerTools.DateAdd("d", -1, this.currentDate);
                 if (((DateTime)row["disable_date"]) < (DateTime)row["implement_date"])
@@ -349,7 +349,7 @@ using Salary.DataConfig.Field;
                 if (v is DateTime)
                 {
                     DateTime dt  = (DateTime)v;
-                    return dt.Year * 100 + ( (DateTime)v).Month;
+                    return dt.Year * 100 + dt.Month;
                 }
             }
             if (extTable.KeyMode == ExtTable.KeyModeEnum.EightChar)
@@ -362,7 +362,7 @@ using Salary.DataConfig.Field;
                 if (v is DateTime)
                 {
                     DateTime dt = (DateTime)v;
-                    return dt.Year*10000+ ((DateTime)v).Month*100 + ((DateTime)v).Day;
+                    return dt.Year*10000+ dt.Month*100 + dt.Day;
                 }
                 if (v is int)
                     return (int)v;

@@ -287,7 +287,7 @@ namespace Salary.DataAccess
             string p_dwmc = "dfc00 = " + context.db.DBString(dwdm)
                 + " and efc02 =" + context.db.DBString(rybm) + " and "
                 + DataField.EmpName.FieldName + " = " + context.db.DBString(name)
-                + " and efc05 = " + context.db.DBString(ConvertSfzhm18To15(sfzhm)); ;
+                + " and efc05 = " + context.db.DBString(ConvertSfzhm18To15(sfzhm));
             tc.AddTable(p_dwmc);
 
             string s = DataField.EmpID.FieldName;
@@ -381,7 +381,7 @@ namespace Salary.DataAccess
             // Same as Para4 but with the ID-card number in place of the name.
             string p_dwmc = "dfc00 = " + context.db.DBString(dwdm)
                 + " and efc02 =" + context.db.DBString(rybm) 
-                + " and efc05 = " + context.db.DBString(ConvertSfzhm18To15(sfzhm)); ;
+                + " and efc05 = " + context.db.DBString(ConvertSfzhm18To15(sfzhm));
             tc.AddTable(p_dwmc);
 
             string s = DataField.EmpID.FieldName;
@@ -427,7 +427,7 @@ namespace Salary.DataAccess
             #region  构造sql语句
             // No unit code or staff number condition, so the search runs across all units.
             string p_dwmc = DataField.EmpName.FieldName + " = " + context.db.DBString(name)
-               + " and efc05 = " + context.db.DBString(ConvertSfzhm18To15(sfzhm)); ;
+               + " and efc05 = " + context.db.DBString(ConvertSfzhm18To15(sfzhm));
             tc.AddTable(p_dwmc);
 
             string s = DataField.EmpID.FieldName;

@@ -241,7 +241,7 @@ namespace Salary.DataAccess
                     data[9]= _Context.db.DBString(item.ToDate);
                     // caller_id is always written as 0.
                     data[10]=_Context.db.DBString(0);
-                    data[11]=_Context.db.DBString((int)item.Caller.CallerStyle);
+                    data[11]=_Context.db.DBString(item.Caller.CallerStyle);
 
                     this._Context.ExecuteNonQuery(string.Format(s,data));
                 }
