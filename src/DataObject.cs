@@ -471,7 +471,6 @@ namespace Salary.DataAccess
 						break;
 					}
 				}
-				bool  reExe = true;
 				// A null value is stored as DBNull.
 				if (value == null) value = DBNull.Value;
 

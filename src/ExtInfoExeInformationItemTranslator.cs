@@ -31,16 +31,12 @@ namespace Salary.DataAccess
 		/// </summary>
 		public override void Translate(Context context)
 		{
-			// The returned clone is discarded; the context passed in is used unchanged.
-			context.Clone();
 			// An already translated entry is left as is, so translating twice does not append text
 			// again.
 			if (Get("TranslatedMessage") != string.Empty)
 				return;
 
 			StringBuilder message = new StringBuilder();
-			WhereBuilder wb = new WhereBuilder();
-			string fieldName = Get("ExtInfo");
 			string Operate = Get("Operate");
 			message.Append(Operate);
 			// An operation other than the three known ones gives just the operation name with no

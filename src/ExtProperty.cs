@@ -291,25 +291,25 @@ using Salary.DataConfig.Field;
 
             for (int i = 0; i < extTable.Fields.Count; i++)
             {
-                object v = row[((ExtTableField)extTable.Fields[i]).Name];
+                object v = row[extTable.Fields[i].Name];
                 // A value is looked up first by the field's description and then by its field
                 // name, so callers can key the dictionary either way.
-                object nv = values[((ExtTableField)extTable.Fields[i]).Desc];
-                if (nv == null) nv = values[((ExtTableField)extTable.Fields[i]).Name];
+                object nv = values[extTable.Fields[i].Desc];
+                if (nv == null) nv = values[extTable.Fields[i].Name];
                 // Missing numeric values become 0, while other missing values are stored as
                 // DBNull.
                 if (nv == null || nv == System.DBNull.Value)
-                    if (((ExtTableField)extTable.Fields[i]).DataType == SupportedType.Decimal || ((ExtTableField)extTable.Fields[i]).DataType == SupportedType.Int)
+                    if (extTable.Fields[i].DataType == SupportedType.Decimal || extTable.Fields[i].DataType == SupportedType.Int)
                         nv = 0;
 
                 if (nv == null) nv = DBNull.Value;
                 if (PowerTools.ObjectCompare(v, nv))
                 {
-                    nr[((ExtTableField)extTable.Fields[i]).Name] = nv;
+                    nr[extTable.Fields[i].Name] = nv;
                 }
                 else
                 {
-                    nr[((ExtTableField)extTable.Fields[i]).Name] = nv;
+                    nr[extTable.Fields[i].Name] = nv;
          	 		editable = true;
                 }
             }
@@ -415,9 +415,9 @@ using Salary.DataConfig.Field;
             // Numeric fields left empty are set to 0 so the stored row never holds DBNull in them.
             for (int i = 0; i < extTable.Fields.Count; i++)
             {
-                if (((ExtTableField)extTable.Fields[i]).DataType == SupportedType.Decimal || ((ExtTableField)extTable.Fields[i]).DataType == SupportedType.Int)
+                if (extTable.Fields[i].DataType == SupportedType.Decimal || extTable.Fields[i].DataType == SupportedType.Int)
                 {
-                    if (r[((ExtTableField)extTable.Fields[i]).Name] is DBNull) r[((ExtTableField)extTable.Fields[i]).Name] = 0;
+                    if (r[extTable.Fields[i].Name] is DBNull) r[extTable.Fields[i].Name] = 0;
                 }
             }
 
