@@ -137,7 +137,7 @@ namespace Salary.DataAccess
 			_keyString = "";
 
 			keyValue = key;
-			string idsql = _info.QuickIDsSQL(Salary.Common.Field.DataTable._EmployeeFix,context,false);
+			string idsql = _info.QuickIDsSQL(Salary.Common.Field.DataTable.EmployeeFix,context,false);
 			
 			string validityCond = "( implement_date<='" + DateFormat.Format(_info.Time.ViewPoint,"yyyy-MM-dd") + "' and disable_date>='" + DateFormat.Format(_info.Time.ViewPoint,"yyyy-MM-dd") + "') ";
 			
@@ -159,7 +159,7 @@ namespace Salary.DataAccess
 			currentDate = Salary.Common.Time.TimeController.CurrentDate(context);
 			editAble = _info.Time.IsCurrentVersion(context);
 
-			cmd.CommandText = "Select " + DataField.EmpID.FieldName + "," + DataField.EmpName.FieldName + " from " + Salary.Common.Field.DataTable.Get_EmployeeFix().TableName + " where " + DataField.EmpID.FieldName + " in (" + idsql + ")";
+			cmd.CommandText = "Select " + DataField.EmpID.FieldName + "," + DataField.EmpName.FieldName + " from " + Salary.Common.Field.DataTable.EmployeeFix.TableName + " where " + DataField.EmpID.FieldName + " in (" + idsql + ")";
 			context.db.Fill(cmd,ds,"Employee");
 		}
 
@@ -428,7 +428,7 @@ namespace Salary.DataAccess
 					curRows[i].Delete();
 				}
 			}
-			context.db.Update(context.Connection,table,context.updateoptions);
+			context.db.Update(context.Connection,table,context.GetTransaction());
 			return true;
 		}
 		private bool CompareRowWithListDictionary(DataRow row, ListDictionary values)
